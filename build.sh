@@ -3,5 +3,5 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build WL800.slnx
-xvfb-run -a mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
+xvfb-run -a mono tests/WL800.Tests/bin/Debug/net48/xunit.console.exe \
     tests/WL800.Tests/bin/Debug/net48/WL800.Tests.dll

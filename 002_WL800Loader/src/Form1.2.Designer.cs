@@ -297,7 +297,7 @@ namespace WL800_Loader
             this.lbx_log.SelectionMode = System.Windows.Forms.SelectionMode.MultiExtended;
             this.lbx_log.Size = new System.Drawing.Size(418, 508);
             this.lbx_log.TabIndex = 0;
-            this.lbx_log.DrawItem += new System.Windows.Forms.DrawItemEventHandler(this.lbx_log_DrawItem);
+            this.lbx_log.DrawItem += new System.Windows.Forms.DrawItemEventHandler(this.my_lbx_log_DrawItem);
             this.lbx_log.MouseUp += new System.Windows.Forms.MouseEventHandler(this.lbx_log_MouseUp);
             // 
             // rb_mode_wifi

@@ -11,15 +11,12 @@ using System.Resources;
 
 using System.Xml.Serialization;
 
-using CircularProgressBar;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
 
-using Lanrevex;
 
-using WinFormAnimation;
 using UsbLibrary;
 
 namespace WL800_Loader

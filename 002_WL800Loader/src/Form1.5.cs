@@ -840,7 +840,7 @@ namespace WL800_Loader
                 chb_r_ch2_pstn_bckp.Enabled = cbx_cp_type.SelectedIndex == 0;
                 chb_r_ch2_pstn_bckp.Visible = cbx_cp_type.SelectedIndex == 0;
 
-                lb_lanlenix_io.Visible = cbx_cp_type.SelectedIndex == 0;
+                lb_secolink_io.Visible = cbx_cp_type.SelectedIndex == 0;
 
                 // All I/O panels are hidden first. Only the type-specific set is shown again, and
                 // type 0 gets none.

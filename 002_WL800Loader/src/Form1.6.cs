@@ -307,6 +307,26 @@ namespace WL800_Loader
             lbx_log.HorizontalExtent = 0;
         }
 
+        private void link_logs_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+        {
+            // Opens the folder where the module logs are saved.
+            Directory.CreateDirectory(c.gc_log_dir);
+            try
+            {
+                System.Diagnostics.Process.Start(c.gc_log_dir);
+            }
+            catch
+            {
+                MessageBox.Show("Module logs are in " + c.gc_log_dir);
+            }
+        }
+
+        private void btn_dbg_Click(object sender, EventArgs e)
+        {
+            // Prints the sizes of the last serial reads, which the receive path keeps for debugging.
+            Console.WriteLine("Serial reads: " + string.Join(" ", cnta.Take(cntai)));
+        }
+
         private void lbx_log_MouseUp(object sender, MouseEventArgs e)
         {
             try

@@ -7,8 +7,6 @@ using System.Windows.Forms;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UsbLibrary;
-using WL800_Loader.Properties;
-using static WL800_Loader.Data_Pars;
 using System.Drawing.Printing;
 using System.Runtime.InteropServices;
 

@@ -4,7 +4,6 @@ using System.IO.Ports;
 using System.Windows.Forms;
 using Newtonsoft.Json;
 
-using WinFormAnimation;
 
 using System.Net.Sockets;
 

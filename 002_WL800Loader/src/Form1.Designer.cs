@@ -143,7 +143,7 @@ namespace WL800_Loader
             this.label7 = new System.Windows.Forms.Label();
             this.chb_rs_en = new System.Windows.Forms.CheckBox();
             this.tp_io = new System.Windows.Forms.TabPage();
-            this.lb_lanlenix_io = new System.Windows.Forms.Label();
+            this.lb_secolink_io = new System.Windows.Forms.Label();
             this.tp_names = new System.Windows.Forms.TabPage();
             this.btn_dafault_names = new System.Windows.Forms.Button();
             this.pnl_o_n = new System.Windows.Forms.Panel();

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using ManagedWifi;
 using System.Net.NetworkInformation;
 
-using WinFormAnimation;
 
 using System.Threading;
 

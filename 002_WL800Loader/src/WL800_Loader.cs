@@ -78,6 +78,7 @@ namespace WL800_Loader
         private List<IPControl.KRBP> packet_buffer = new List<IPControl.KRBP>();
 
         private string ip_to_conn = "";
+        public string ap_ip = "192.168.2.1"; // the module's own address on its access point
 
         private ushort sqid = 0;
         private byte[] key;
@@ -115,7 +116,7 @@ namespace WL800_Loader
 
         public void ConnectAP(string port)
         {
-            ip_to_conn = "192.168.2.1";
+            ip_to_conn = ap_ip;
             sock.Connect(ip_to_conn, port, false);
             ready = false;
             ready_received = false;
