@@ -221,6 +221,17 @@ namespace WL800_Loader
                 Console.WriteLine(DateTime.Now.ToString("HH-mm-ss") + " > " + ex.ToString());
             }
             ScanForSerialPorts();
+            // Mono never raises SerialPort.DataReceived: a short timer raises the handler when new
+            // bytes wait, as the event would.
+            int uart_waiting = 0;
+            System.Windows.Forms.Timer tmr_uart_poll = new System.Windows.Forms.Timer(components) { Interval = 10, Enabled = true };
+            tmr_uart_poll.Tick += (s, e) =>
+            {
+                int n = 0;
+                try { n = uart.IsOpen ? uart.BytesToRead : 0; } catch { }
+                if (n > uart_waiting) uart_DataReceived(uart, null);
+                uart_waiting = n;
+            };
             // These handlers must be attached before any IP exchange starts, because results
             // arrive only through these events.
             c.MyIpIf.SettingsReceivedCallback += SettingsReceivedFromIP; // settings and info received over IPIF arrive via callbacks

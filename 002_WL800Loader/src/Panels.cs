@@ -42,7 +42,7 @@ namespace WL800_Loader
         public void SetSysNames(List<List<object>> names)
         {
             ParamPair z = (names.Count != 0 && index < names[0].Count) ? names[0][index] as ParamPair : null;
-            Text = z == null ? name : name + " - " + z.tb_Name.Text;
+            Text = (z == null || z.tb_Name.Text.Length == 0) ? name : name + " - " + z.tb_Name.Text;
         }
     }
 
@@ -62,8 +62,10 @@ namespace WL800_Loader
             Row.Add(this, "Function:", cbx_func, 10, 18, 90, new object[] { "Disabled", "PGM", "Status" });
             chb_inv.Text = "Inverted";
             chb_inv.Location = new Point(170, 18);
+            chb_inv.AutoSize = true;
             chb_pulse.Text = "Pulse";
             chb_pulse.Location = new Point(260, 18);
+            chb_pulse.AutoSize = true;
             Controls.Add(chb_inv);
             Controls.Add(chb_pulse);
             Row.Add(this, "Pulse length, s:", nud_pulse_len, 10, 46, 60, null);
