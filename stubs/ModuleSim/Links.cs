@@ -91,10 +91,20 @@ namespace ModuleSim
             port.Close();
         }
 
+        private DateTime lastSent;
+
+        /// <summary>
+        /// Sends one frame, leaving the line quiet for a while after the one before: the form
+        /// takes a frame as a whole once the line is quiet.
+        /// </summary>
         private void Send(int type, byte[] data)
         {
             byte[] f = UP.getRqPacket(new List<u_pack>() { new u_pack(type, data, 0, data == null ? 0 : data.Length) });
+            double wait = 150 - (DateTime.Now - lastSent).TotalMilliseconds;
+            if (wait > 0)
+                Thread.Sleep((int)wait);
             port.Write(f, 0, f.Length);
+            lastSent = DateTime.Now;
         }
 
         private void Handle(byte[] frame)
@@ -120,8 +130,6 @@ namespace ModuleSim
                             foreach (byte[] part in Parts.Numbered(r, Module.PART_MAX - 20))
                             {
                                 Send(11, part);
-                                // the form reads a frame once the line has been quiet for a while
-                                Thread.Sleep(150);
                             }
                         break;
                     case 12:

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using System.Linq;
 using ModuleSim;
 
 /// <summary>The module's stand-in on a fresh pty pair and loopback ports, in the test process.</summary>
@@ -28,7 +29,7 @@ public sealed class Sim : IDisposable
         Environment.SetEnvironmentVariable("WL800_WIFI_DIR", Wifi);
         socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + Tty + " pty,raw,echo=0,link=" + end) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
         for (int i = 0; i < 100 && !(File.Exists(Tty) && File.Exists(end)); i++) Thread.Sleep(20);
-        M = new Module() { WifiDir = Wifi, Log = s => { } };
+        M = new Module() { WifiDir = Wifi, Log = s => Console.WriteLine("MODULE " + s) };
         Serial = new SerialLink(M, end);
         Ip = new IpLink(M, 0);
         Rig = new RigLink(M, 0);

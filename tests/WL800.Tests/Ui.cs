@@ -17,6 +17,8 @@ public static class Ui
 {
     static Form host;
     public static readonly List<string> Messages = new List<string>();
+    /// <summary>The paths that the next file dialogs are given; with none left, a file dialog is cancelled.</summary>
+    public static readonly Queue<string> Files = new Queue<string>();
 
     static Form Host()
     {
@@ -35,6 +37,18 @@ public static class Ui
                     {
                         lock (Messages) Messages.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
                         f.Close();
+                    }
+                    else if (f.GetType().Name == "DialogForm")
+                    {
+                        object d = f.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f);
+                        Func<string, object> field = n => typeof(FileDialog).GetField(n, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(d);
+                        if (Files.Count == 0)
+                            ((Button)field("cancelButton")).PerformClick();
+                        else
+                        {
+                            ((ComboBox)field("fileNameComboBox")).Text = Files.Dequeue();
+                            ((Button)field("openSaveButton")).PerformClick();
+                        }
                     }
             };
             ready.Set();
@@ -72,6 +86,30 @@ public static class Ui
         return o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(o, args);
     }
 
+    /// <summary>Shows the button's tab and clicks the button, as a user does.</summary>
+    public static void Click(Form f, string button)
+    {
+        Button b = F<Button>(f, button);
+        Assert.True(WaitFor(() => b.Enabled, 5000), button + " stays disabled");
+        // A request made while the answer to the form's last poll still waits would have its own
+        // answer read together with that one, which the form takes for one frame: a user clicks
+        // after the form has read what came.
+        WaitFor(() => !F<System.Windows.Forms.Timer>(f, "tmr_uart_answ_to").Enabled && !F<System.Windows.Forms.Timer>(f, "tmr_uart_received").Enabled, 3000);
+        Do(() =>
+        {
+            Show(b);
+            b.PerformClick();
+        });
+    }
+
+    /// <summary>Brings the tab page that holds a control to the front.</summary>
+    public static void Show(Control c)
+    {
+        for (Control p = c; p != null; p = p.Parent)
+            if (p is TabPage)
+                ((TabControl)p.Parent).SelectedTab = (TabPage)p;
+    }
+
     public static string Folder { get { return Application.StartupPath; } }
 
     /// <summary>Writes settings.ini in the program's folder and opens the form as Program.Main does.</summary>
@@ -82,8 +120,15 @@ public static class Ui
         return Get(() => { Form1 f = new Form1(new CoreFunc()); f.Show(); return f; });
     }
 
+    /// <summary>Closes the form and stops what it started (the program would end here).</summary>
     public static void Close(Form1 f)
     {
-        Do(() => { f.Close(); f.Dispose(); });
+        Do(() =>
+        {
+            f.Close();
+            F<System.ComponentModel.IContainer>(f, "components").Dispose();
+            F<System.Windows.Forms.Timer>(F<CoreFunc>(f, "c").MyIpIf, "t").Dispose();
+            f.Dispose();
+        });
     }
 }
