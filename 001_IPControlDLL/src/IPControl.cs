@@ -7,7 +7,8 @@ namespace IPControl
 {
     /// <summary>
     /// TCP client to the module. Connect works in the background; received bytes are handed to
-    /// onData on the reading thread as they arrive.
+    /// onData as they arrive, on the thread that created the socket when that thread has a
+    /// synchronization context (a window's thread), else on the reading thread.
     /// </summary>
     public class Socket
     {
@@ -22,6 +23,7 @@ namespace IPControl
         private TcpClient client;
         private NetworkStream stream;
         private readonly object sync = new object();
+        private readonly SynchronizationContext context = SynchronizationContext.Current;
 
         public int ConnectTimeout = 5000;
 
@@ -74,7 +76,7 @@ namespace IPControl
                 c.Close();
                 return;
             }
-            onConnected?.Invoke();
+            Deliver(() => onConnected?.Invoke());
             byte[] buf = new byte[4096];
             while (true)
             {
@@ -85,7 +87,7 @@ namespace IPControl
                     break;
                 byte[] d = new byte[n];
                 Array.Copy(buf, d, n);
-                onData?.Invoke(d);
+                Deliver(() => onData?.Invoke(d));
             }
             lock (sync)
             {
@@ -97,6 +99,14 @@ namespace IPControl
                 }
             }
             c.Close();
+        }
+
+        private void Deliver(Action a)
+        {
+            if (context == null)
+                a();
+            else
+                context.Post(x => a(), null);
         }
 
         public bool Send(byte[] data)

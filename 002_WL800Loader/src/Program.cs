@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace WL800_Loader
@@ -10,6 +11,8 @@ namespace WL800_Loader
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
+            // the IP link hands its data to this thread
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             CoreFunc c = new CoreFunc();
             Application.Run(new Form1(c));
         }
