@@ -103,7 +103,7 @@ public class USEPTests
     {
         TcpListener l = new TcpListener(IPAddress.Loopback, 0);
         l.Start();
-        IPIF ip = new IPIF();
+        IPIF ip = Ui.Get(() => new IPIF());
         List<usep_field> got = null;
         var done = new ManualResetEvent(false);
         ip.SettingsReceivedCallback += s => { got = s; done.Set(); };
