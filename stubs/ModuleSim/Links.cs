@@ -146,44 +146,60 @@ namespace ModuleSim
         }
     }
 
-    /// <summary>The module's TCP service: REGISTER gives a user id and an AES key, then packets are encrypted.</summary>
-    public class IpLink
+    /// <summary>A TCP service on loopback: takes its clients on a thread of its own.</summary>
+    public abstract class LoopbackService
     {
-        private readonly Module m;
+        protected readonly Module m;
         private readonly TcpListener listener;
-        private readonly List<TcpClient> clients = new List<TcpClient>();
-        private uint nextId = 0x100;
 
         public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
 
-        public IpLink(Module m, int port)
+        protected LoopbackService(Module m, int port)
         {
             this.m = m;
             listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
-            new Thread(Accept) { IsBackground = true }.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        Accepted(listener.AcceptTcpClient());
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
         }
 
-        public void Stop()
+        public virtual void Stop()
         {
             listener.Stop();
+        }
+
+        protected abstract void Accepted(TcpClient c);
+    }
+
+    /// <summary>The module's TCP service: REGISTER gives a user id and an AES key, then packets are encrypted.</summary>
+    public class IpLink : LoopbackService
+    {
+        private readonly List<TcpClient> clients = new List<TcpClient>();
+        private uint nextId = 0x100;
+
+        public IpLink(Module m, int port) : base(m, port)
+        {
+        }
+
+        public override void Stop()
+        {
+            base.Stop();
             lock (clients)
                 foreach (TcpClient c in clients)
                     c.Close();
         }
 
-        private void Accept()
+        protected override void Accepted(TcpClient c)
         {
-            try
-            {
-                while (true)
-                {
-                    TcpClient c = listener.AcceptTcpClient();
-                    lock (clients) clients.Add(c);
-                    new Thread(() => Serve(c)) { IsBackground = true }.Start();
-                }
-            }
-            catch (Exception) { }
+            lock (clients) clients.Add(c);
+            new Thread(() => Serve(c)) { IsBackground = true }.Start();
         }
 
         private void Serve(TcpClient c)
@@ -269,25 +285,17 @@ namespace ModuleSim
     /// The test rig's USB reports over loopback (see stubs/UsbLibrary): an identity report first,
     /// then 65-byte reports both ways, byte 0 the report id, 0x40 and the command after it.
     /// </summary>
-    public class RigLink
+    public class RigLink : LoopbackService
     {
-        private readonly Module m;
-        private readonly TcpListener listener;
         private TcpClient client;
 
-        public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
-
-        public RigLink(Module m, int port)
+        public RigLink(Module m, int port) : base(m, port)
         {
-            this.m = m;
-            listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Start();
-            new Thread(Accept) { IsBackground = true }.Start();
         }
 
-        public void Stop()
+        public override void Stop()
         {
-            listener.Stop();
+            base.Stop();
             client?.Close();
         }
 
@@ -298,44 +306,38 @@ namespace ModuleSim
             return r;
         }
 
-        private void Accept()
+        /// <summary>One rig at a time: the next is taken once this one is gone.</summary>
+        protected override void Accepted(TcpClient c)
         {
+            client = c;
+            NetworkStream s = client.GetStream();
+            lock (m) m.RigAttached = true;
+            m.Log("rig attached");
             try
             {
+                byte[] id = Report(System.Text.Encoding.ASCII.GetBytes("CANREADER2\0" + "0001\0"));
+                s.Write(id, 0, id.Length);
+                byte[] rq = new byte[65];
                 while (true)
                 {
-                    client = listener.AcceptTcpClient();
-                    NetworkStream s = client.GetStream();
-                    lock (m) m.RigAttached = true;
-                    m.Log("rig attached");
-                    try
+                    for (int n = 0; n < rq.Length; )
                     {
-                        byte[] id = Report(System.Text.Encoding.ASCII.GetBytes("CANREADER2\0" + "0001\0"));
-                        s.Write(id, 0, id.Length);
-                        byte[] rq = new byte[65];
-                        while (true)
-                        {
-                            for (int n = 0; n < rq.Length; )
-                            {
-                                int k = s.Read(rq, n, rq.Length - n);
-                                if (k <= 0) throw new SocketException();
-                                n += k;
-                            }
-                            byte[] a = Answer(rq);
-                            if (a != null) s.Write(a, 0, a.Length);
-                        }
+                        int k = s.Read(rq, n, rq.Length - n);
+                        if (k <= 0) throw new SocketException();
+                        n += k;
                     }
-                    catch (Exception) { }
-                    lock (m)
-                    {
-                        m.RigAttached = m.RigStarted = false;
-                        Array.Clear(m.RigOut, 0, m.RigOut.Length);
-                    }
-                    client.Close();
-                    m.Log("rig removed");
+                    byte[] a = Answer(rq);
+                    if (a != null) s.Write(a, 0, a.Length);
                 }
             }
             catch (Exception) { }
+            lock (m)
+            {
+                m.RigAttached = m.RigStarted = false;
+                Array.Clear(m.RigOut, 0, m.RigOut.Length);
+            }
+            client.Close();
+            m.Log("rig removed");
         }
 
         private byte[] Answer(byte[] rq)
