@@ -39,9 +39,9 @@ namespace WL800_Loader
             lbx_list.DoubleClick += (s, e) => Ok();
             tb_ip.SetBounds(12, 55, 150, 20);
             tb_ip.Visible = false;
-            btn_cancel.SetBounds(273, 195, 75, 23);
-            btn_ok.SetBounds(192, 195, 75, 23);
-            btn_retry.SetBounds(111, 195, 75, 23);
+            btn_cancel.SetBounds(258, 195, 90, 23);
+            btn_ok.SetBounds(162, 195, 90, 23);
+            btn_retry.SetBounds(66, 195, 90, 23);
             btn_ok.Visible = false;
             SetBtnNames("Cancel", "OK", "Retry");
             btn_cancel.Click += (s, e) => { CancelCallback?.Invoke(); Close(); };

@@ -285,6 +285,9 @@ public class ComJobTests
                 Assert.True(Ui.Get(() => Ui.F<RadioButton>(f, "rb_r_ch1_udp").Checked));
                 Assert.True(Shown(f, "chb_r_ch1_pass"));
 
+                Ui.Do(() => Ui.F<CheckBox>(f, "chb_r_ch2_en").Checked = true);
+                Assert.True(Ui.Get(() => Ui.F<GroupBox>(f, "gbx_r_ch2").Enabled));
+
                 Ui.Do(() => Ui.F<CheckBox>(f, "chb_dhcp").Checked = false);
                 Assert.True(Ui.Get(() => Ui.F<GroupBox>(f, "gbx_ip").Enabled));
                 Assert.False(Ui.Get(() => Ui.F<CheckBox>(f, "chb_dhcp_dns").Checked));

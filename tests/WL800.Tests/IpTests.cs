@@ -72,8 +72,18 @@ public class IpTests
                 Assert.True(Ui.WaitFor(() => File.ReadAllText(Path.Combine(s.Wifi, "current")) == "home"));
                 Assert.False(File.Exists(Path.Combine(s.Wifi, "WL800_123456.ap")));
                 Assert.True(Ui.WaitFor(() => Ui.F<Label>(f, "lb_d_dev").Text == "Device is not connected"));
+
+                // closing the form while on the module's access point rejoins the home network
+                ComJobTests.ModuleWrites(s, Box(0x600, Leaf(6, 1)));
+                Ui.Click(f, "btn_wifiScan");
+                d = Ui.F<WifiDialogue>(f, "wfd");
+                Assert.True(Ui.WaitFor(() => Ui.F<ListBox>(d, "lbx_list").Items.Count == 1));
+                Ui.Do(() => Ui.F<Button>(d, "btn_ok").PerformClick());
+                Assert.True(Ui.WaitFor(() => Ui.F<CoreFunc>(f, "c").MyIpIf.ready));
+                Assert.Equal("WL800_123456", File.ReadAllText(Path.Combine(s.Wifi, "current")));
             }
             finally { Ui.Close(f); }
+            Assert.Equal("home", File.ReadAllText(Path.Combine(s.Wifi, "current")));
         }
     }
 

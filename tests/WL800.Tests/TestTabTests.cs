@@ -114,6 +114,15 @@ public class TestTabTests
                 });
                 Assert.Equal(Color.Yellow.ToArgb(), c.ToArgb());
 
+                // the selected lines go to the clipboard
+                string copied = Ui.Get(() =>
+                {
+                    log.SelectedIndex = 0;
+                    Ui.Call(f, "lbx_log_MouseUp", log, null);
+                    return Clipboard.GetText();
+                });
+                Assert.Equal(Ui.Get(() => (string)log.Items[0]) + "\r\n", copied);
+
                 // every line, shown or not, goes to the log file
                 string file = Directory.GetFiles(Path.Combine(Ui.Folder, "logs")).Single();
                 Assert.Contains(File.ReadAllLines(file), l => l.Contains("1s time update"));
