@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows.Forms;
 using WL800_Loader;
 using Xunit;
+using static Fields;
 
 public class ComTests
 {
@@ -73,8 +74,6 @@ public class ComJobTests
     static void Click(Form1 f, string button) { Ui.Click(f, button); }
     static void Set(Form1 f, string control, string text) { Ui.Do(() => Ui.F<Control>(f, control).Text = text); }
 
-    static usep_field Leaf(int t, params byte[] v) { return new usep_field((ushort)t, false, false, false, new List<object>() { v }); }
-    static usep_field Box(int t, params usep_field[] c) { return new usep_field((ushort)t, false, true, false, new List<object>(c)); }
 
     /// <summary>A value of the stand-in's settings.</summary>
     public static byte[] Module(Sim s, params ushort[] path)

@@ -4,12 +4,11 @@ using System.Linq;
 using System.Windows.Forms;
 using WL800_Loader;
 using Xunit;
+using static Fields;
 
 public class IpTests
 {
     static string Text(Form1 f, string control) { return Ui.Get(() => Ui.F<Control>(f, control).Text); }
-    static usep_field Leaf(int t, params byte[] v) { return new usep_field((ushort)t, false, false, false, new List<object>() { v }); }
-    static usep_field Box(int t, params usep_field[] c) { return new usep_field((ushort)t, false, true, false, new List<object>(c)); }
 
     /// <summary>Waits for the IP link, the module's info and the read on connect.</summary>
     static void WaitForRead(Form1 f)

@@ -4,12 +4,11 @@ using System.Linq;
 using System.Windows.Forms;
 using WL800_Loader;
 using Xunit;
+using static Fields;
 using T = WL800_Loader.SettToIFLink.ConversionType;
 
 public class SettToIFLinkTests
 {
-    static usep_field Leaf(ushort t, params byte[] v) { return new usep_field(t, false, false, false, new List<object>() { v }); }
-    static usep_field Box(ushort t, params usep_field[] c) { return new usep_field(t, false, true, false, new List<object>(c)); }
 
     [Fact]
     public void LoadThenGetDataGivesTheFieldsBack()

@@ -6,11 +6,17 @@ using System.Net.Sockets;
 using System.Threading;
 using WL800_Loader;
 using Xunit;
+using static Fields;
+
+/// <summary>Settings fields written short: a leaf and its value, a container and its children.</summary>
+public static class Fields
+{
+    public static usep_field Leaf(int t, params byte[] v) { return new usep_field((ushort)t, false, false, false, new List<object>() { v }); }
+    public static usep_field Box(int t, params usep_field[] c) { return new usep_field((ushort)t, false, true, false, new List<object>(c)); }
+}
 
 public class USEPTests
 {
-    static usep_field Leaf(ushort t, params byte[] v) { return new usep_field(t, false, false, false, new List<object>() { v }); }
-    static usep_field Box(ushort t, params usep_field[] c) { return new usep_field(t, false, true, false, new List<object>(c)); }
 
     public static List<usep_field> Tree()
     {
