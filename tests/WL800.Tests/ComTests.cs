@@ -18,7 +18,6 @@ public class ComTests
         return f;
     }
 
-    static string Text(Form1 f, string control) { return Ui.Get(() => Ui.F<Control>(f, control).Text); }
 
     [Fact]
     public void ComLinkShowsTheModuleAndItsLoss()
@@ -28,8 +27,8 @@ public class ComTests
             Form1 f = OpenCom(s);
             try
             {
-                Assert.Equal("WL800 v1.05 (25.11.3)", Text(f, "lb_d_dev"));
-                Assert.Equal("SN: 123456", Text(f, "lb_d_sn"));
+                Assert.Equal("WL800 v1.05 (25.11.3)", Ui.Text(f, "lb_d_dev"));
+                Assert.Equal("SN: 123456", Ui.Text(f, "lb_d_sn"));
                 Assert.Contains(s.Tty, Ui.Get(() => Ui.F<ComboBox>(f, "cbx_com").Items.Cast<string>().ToList()));
                 s.Serial.Stop();
                 Assert.True(Ui.WaitFor(() => Ui.F<Label>(f, "lb_d_dev").Text == "Device is not connected"));
@@ -46,15 +45,15 @@ public class ComTests
             Form1 f = OpenCom(s);
             try
             {
-                Assert.Equal("home", Text(f, "tb_wifi_ssid"));
-                Assert.Equal("WPA/WPA2 PSK", Text(f, "cbx_wifi_auth"));
-                Assert.Equal("192.168.1.50", Text(f, "tb_ip"));
-                Assert.Equal("10000", Text(f, "tb_r_ch1_port"));
+                Assert.Equal("home", Ui.Text(f, "tb_wifi_ssid"));
+                Assert.Equal("WPA/WPA2 PSK", Ui.Text(f, "cbx_wifi_auth"));
+                Assert.Equal("192.168.1.50", Ui.Text(f, "tb_ip"));
+                Assert.Equal("10000", Ui.Text(f, "tb_r_ch1_port"));
                 Assert.Equal(3600, Ui.Get(() => Ui.F<DateTimePicker>(f, "dt_r_hb").Value.TimeOfDay.TotalSeconds));
-                Assert.Equal("E2", Text(f, "cbx_r_ch1_prot"));
-                Assert.Equal("LANLENIX", Text(f, "cbx_cp_type"));
-                Assert.Equal("24:6F:28:01:E2:40", Text(f, "lb_def_mac"));
-                Assert.Equal("Not in use", Text(f, "lb_cid_f"));
+                Assert.Equal("E2", Ui.Text(f, "cbx_r_ch1_prot"));
+                Assert.Equal("LANLENIX", Ui.Text(f, "cbx_cp_type"));
+                Assert.Equal("24:6F:28:01:E2:40", Ui.Text(f, "lb_def_mac"));
+                Assert.Equal("Not in use", Ui.Text(f, "lb_cid_f"));
                 string net = Ui.Get(() => (string)Ui.F<ListBox>(f, "lbx_wifi_scan").Items[0]);
                 Assert.StartsWith("home" + new string(' ', 28), net);
                 Assert.Contains("Secured(WPA2/PSK)", net);
@@ -68,7 +67,6 @@ public class ComTests
 
 public class ComJobTests
 {
-    static string Text(Form1 f, string control) { return Ui.Get(() => Ui.F<Control>(f, control).Text); }
     /// <summary>Whether a control shows, once its tab is in front.</summary>
     public static bool Shown(Form1 f, string control) { return Ui.Get(() => { Control c = Ui.F<Control>(f, control); Ui.Show(c); return c.Visible; }); }
     static void Click(Form1 f, string button) { Ui.Click(f, button); }
@@ -190,8 +188,8 @@ public class ComJobTests
                 Assert.True(Ui.WaitFor(() => Idle(f) && Ui.F<TextBox>(f, "tb_r_ch1_port").Text == "12345"));
                 Ui.Files.Enqueue(tpl);
                 Click(f, "btn_tpl_load");
-                Assert.Equal("10000", Text(f, "tb_r_ch1_port"));
-                Assert.Equal("home", Text(f, "tb_wifi_ssid"));
+                Assert.Equal("10000", Ui.Text(f, "tb_r_ch1_port"));
+                Assert.Equal("home", Ui.Text(f, "tb_wifi_ssid"));
                 Assert.Empty(Ui.Messages);
             }
             finally { Ui.Close(f); System.IO.File.Delete(tpl); }
@@ -212,7 +210,7 @@ public class ComJobTests
                 System.IO.File.WriteAllText(imp, "// my filter\nFilter:Mine\n400 XX XXX > 401 XX XXX\n130 01 XXX >   // skipped\n");
                 Ui.Files.Enqueue(imp);
                 Click(f, "btn_cid_f_imp");
-                Assert.Equal("Mine (2/16)", Text(f, "lb_cid_f"));
+                Assert.Equal("Mine (2/16)", Ui.Text(f, "lb_cid_f"));
                 Click(f, "btn_save");
                 Assert.True(Ui.WaitFor(() => Idle(f), 30000));
                 Assert.Equal(new byte[] { 0x40, 0x0F, 0xFF, 0xFF, 0x40, 0x1F, 0xFF, 0xFF }, Module(s, 0x402, 0, 0));
@@ -229,7 +227,7 @@ public class ComJobTests
                 Assert.Contains("130 01 XXX > ", lines);
 
                 Click(f, "btn_cid_f_clr");
-                Assert.Equal("Not in use", Text(f, "lb_cid_f"));
+                Assert.Equal("Not in use", Ui.Text(f, "lb_cid_f"));
             }
             finally { Ui.Close(f); System.IO.Directory.Delete(dir, true); }
         }
@@ -301,7 +299,7 @@ public class ComJobTests
                     Ui.F<ListBox>(f, "lbx_wifi_scan").SelectedIndex = 0;
                     Ui.Call(f, "lbx_wifi_scan_MouseDoubleClick", null, null);
                 });
-                Assert.Equal("home", Text(f, "tb_wifi_ssid"));
+                Assert.Equal("home", Ui.Text(f, "tb_wifi_ssid"));
                 Assert.Equal(1, Ui.Get(() => Ui.F<ComboBox>(f, "cbx_wifi_auth").SelectedIndex));
             }
             finally { Ui.Close(f); }

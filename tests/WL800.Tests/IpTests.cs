@@ -8,7 +8,6 @@ using static Fields;
 
 public class IpTests
 {
-    static string Text(Form1 f, string control) { return Ui.Get(() => Ui.F<Control>(f, control).Text); }
 
     /// <summary>Waits for the IP link, the module's info and the read on connect.</summary>
     static void WaitForRead(Form1 f)
@@ -38,7 +37,7 @@ public class IpTests
             Form1 f = OpenDirect(s);
             try
             {
-                Assert.Equal("home", Text(f, "tb_wifi_ssid"));
+                Assert.Equal("home", Ui.Text(f, "tb_wifi_ssid"));
                 Ui.Do(() => Ui.F<TextBox>(f, "tb_r_ch1_port").Text = "2345");
                 Ui.Click(f, "btn_save");
                 Assert.True(Ui.WaitFor(() => ComJobTests.Idle(f), 30000));
@@ -103,7 +102,7 @@ public class IpTests
                 Assert.True(Ui.WaitFor(() => Ui.F<Label>(f, "lb_pdx_pc_pass_check").Text == "Checking PC password, it may take about 1 min.."));
                 Assert.True(Ui.WaitFor(() => Ui.F<Label>(f, "lb_pdx_pc_pass_check").Text == "PC password is OK"));
 
-                Assert.Equal("0000000000", Text(f, "tb_as_bi"));
+                Assert.Equal("0000000000", Ui.Text(f, "tb_as_bi"));
                 Ui.Click(f, "btn_as_register");
                 Assert.True(Ui.WaitFor(() => Ui.F<TextBox>(f, "tb_as_bi").Text == "1000123456"));
             }

@@ -110,6 +110,9 @@ public static class Ui
                 ((TabControl)p.Parent).SelectedTab = (TabPage)p;
     }
 
+    /// <summary>A control's text.</summary>
+    public static string Text(Form f, string control) { return Get(() => F<Control>(f, control).Text); }
+
     public static string Folder { get { return Application.StartupPath; } }
 
     /// <summary>Writes settings.ini in the program's folder and opens the form as Program.Main does.</summary>
