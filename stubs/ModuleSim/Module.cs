@@ -66,7 +66,7 @@ namespace ModuleSim
         public static List<usep_field> Defaults()
         {
             return new List<usep_field>() {
-                Box(128, Box(0, Leaf(12, 0x24, 0x6F, 0x28, 0x01, 0xE2, 0x40), Leaf(2, Ip("192.168.1.50")), Leaf(3, Ip("255.255.255.0")),
+                Box(128, Box(0, Leaf(12, 0x24, 0x6F, 0x28, 0x01, 0xE2, 0x40), Leaf(2, Ip("127.0.0.1")), Leaf(3, Ip("255.255.255.0")),
                     Leaf(4, Ip("192.168.1.1")), Leaf(5, Ip("8.8.8.8")), Leaf(6, Ip("8.8.4.4")), Leaf(7, 1), Leaf(8, 1))),
                 Box(129, Box(0, Leaf(0, "home"), Leaf(1, "homepass"), Leaf(2, 1))),
                 Box(192, Channel(0, true, "cms.example", 10000), Channel(1, false, "", 10001)),

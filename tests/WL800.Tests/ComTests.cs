@@ -47,7 +47,7 @@ public class ComTests
             {
                 Assert.Equal("home", Ui.Text(f, "tb_wifi_ssid"));
                 Assert.Equal("WPA/WPA2 PSK", Ui.Text(f, "cbx_wifi_auth"));
-                Assert.Equal("192.168.1.50", Ui.Text(f, "tb_ip"));
+                Assert.Equal("127.0.0.1", Ui.Text(f, "tb_ip"));
                 Assert.Equal("10000", Ui.Text(f, "tb_r_ch1_port"));
                 Assert.Equal(3600, Ui.Get(() => Ui.F<DateTimePicker>(f, "dt_r_hb").Value.TimeOfDay.TotalSeconds));
                 Assert.Equal("E2", Ui.Text(f, "cbx_r_ch1_prot"));

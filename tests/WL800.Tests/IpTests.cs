@@ -14,7 +14,7 @@ public class IpTests
     {
         Assert.True(Ui.WaitFor(() => Ui.F<CoreFunc>(f, "c").MyIpIf.ready));
         Assert.True(Ui.WaitFor(() => Ui.F<Label>(f, "lb_d_sn").Text == "SN: 123456"));
-        Assert.True(Ui.WaitFor(() => Ui.F<TextBox>(f, "tb_ip").Text == "192.168.1.50" && ComJobTests.Idle(f)));
+        Assert.True(Ui.WaitFor(() => Ui.F<TextBox>(f, "tb_ip").Text == "127.0.0.1" && ComJobTests.Idle(f)));
         Assert.True(Ui.WaitFor(() => Ui.F<Button>(f, "btn_save").Enabled));
     }
 
