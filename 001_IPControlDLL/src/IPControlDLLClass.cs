@@ -70,16 +70,16 @@ namespace IPControlDLL
         public byte[] GetPublicXBytes()
         {
             byte[] Public_x_bytes;
-            if ((((ECPublicKeyParameters)MyKeypair.Public).Q.X.ToBigInteger().ToByteArray().Length % 2) > 0)
+            if ((((ECPublicKeyParameters)MyKeypair.Public).Q.X.GetEncoded().Length % 2) > 0)
             {
                 Public_x_bytes =
-                new byte[((ECPublicKeyParameters)MyKeypair.Public).Q.X.ToBigInteger().ToByteArray().Length - 1];
-                Array.Copy(((ECPublicKeyParameters)MyKeypair.Public).Q.X.ToBigInteger().ToByteArray(), 1, Public_x_bytes, 0,
+                new byte[((ECPublicKeyParameters)MyKeypair.Public).Q.X.GetEncoded().Length - 1];
+                Array.Copy(((ECPublicKeyParameters)MyKeypair.Public).Q.X.GetEncoded(), 1, Public_x_bytes, 0,
                     Public_x_bytes.Length);
             }
             else
             {
-                Public_x_bytes = ((ECPublicKeyParameters)MyKeypair.Public).Q.X.ToBigInteger().ToByteArray();
+                Public_x_bytes = ((ECPublicKeyParameters)MyKeypair.Public).Q.X.GetEncoded();
 
             }
             return Public_x_bytes;
@@ -88,16 +88,16 @@ namespace IPControlDLL
         public byte[] GetPublicYBytes()
         {
             byte[] Public_y_bytes;
-            if ((((ECPublicKeyParameters)MyKeypair.Public).Q.Y.ToBigInteger().ToByteArray().Length % 2) > 0)
+            if ((((ECPublicKeyParameters)MyKeypair.Public).Q.Y.GetEncoded().Length % 2) > 0)
             {
                 Public_y_bytes =
-                new byte[((ECPublicKeyParameters)MyKeypair.Public).Q.Y.ToBigInteger().ToByteArray().Length - 1];
-                Array.Copy(((ECPublicKeyParameters)MyKeypair.Public).Q.Y.ToBigInteger().ToByteArray(), 1, Public_y_bytes, 0,
+                new byte[((ECPublicKeyParameters)MyKeypair.Public).Q.Y.GetEncoded().Length - 1];
+                Array.Copy(((ECPublicKeyParameters)MyKeypair.Public).Q.Y.GetEncoded(), 1, Public_y_bytes, 0,
                     Public_y_bytes.Length);
             }
             else
             {
-                Public_y_bytes = ((ECPublicKeyParameters)MyKeypair.Public).Q.Y.ToBigInteger().ToByteArray();
+                Public_y_bytes = ((ECPublicKeyParameters)MyKeypair.Public).Q.Y.GetEncoded();
 
             }
             return Public_y_bytes;
@@ -107,18 +107,18 @@ namespace IPControlDLL
         {
             byte[] Public_x_bytes;
 
-            if ((((ECPublicKeyParameters)MyKeypair.Public).Q.X.ToBigInteger().ToByteArray().Length % 2) > 0)
+            if ((((ECPublicKeyParameters)MyKeypair.Public).Q.X.GetEncoded().Length % 2) > 0)
             {
                 Public_x_bytes =
-                new byte[((ECPublicKeyParameters)MyKeypair.Public).Q.X.ToBigInteger().ToByteArray().Length - 1];
-                Array.Copy(((ECPublicKeyParameters)MyKeypair.Public).Q.X.ToBigInteger().ToByteArray(), 1, Public_x_bytes, 0,
+                new byte[((ECPublicKeyParameters)MyKeypair.Public).Q.X.GetEncoded().Length - 1];
+                Array.Copy(((ECPublicKeyParameters)MyKeypair.Public).Q.X.GetEncoded(), 1, Public_x_bytes, 0,
                             Public_x_bytes.Length);
                 return String.Join(" ", (from c in Public_x_bytes
                                          select c.ToString()).ToArray());
             }
             else
             {
-                Public_x_bytes = ((ECPublicKeyParameters)MyKeypair.Public).Q.X.ToBigInteger().ToByteArray();
+                Public_x_bytes = ((ECPublicKeyParameters)MyKeypair.Public).Q.X.GetEncoded();
                 return String.Join(" ", (from c in Public_x_bytes
                                          select c.ToString()).ToArray());
 
@@ -130,18 +130,18 @@ namespace IPControlDLL
         {
             byte[] Public_y_bytes;
 
-            if ((((ECPublicKeyParameters)MyKeypair.Public).Q.Y.ToBigInteger().ToByteArray().Length % 2) > 0)
+            if ((((ECPublicKeyParameters)MyKeypair.Public).Q.Y.GetEncoded().Length % 2) > 0)
             {
                 Public_y_bytes =
-                new byte[((ECPublicKeyParameters)MyKeypair.Public).Q.Y.ToBigInteger().ToByteArray().Length - 1];
-                Array.Copy(((ECPublicKeyParameters)MyKeypair.Public).Q.Y.ToBigInteger().ToByteArray(), 1, Public_y_bytes, 0,
+                new byte[((ECPublicKeyParameters)MyKeypair.Public).Q.Y.GetEncoded().Length - 1];
+                Array.Copy(((ECPublicKeyParameters)MyKeypair.Public).Q.Y.GetEncoded(), 1, Public_y_bytes, 0,
                             Public_y_bytes.Length);
                 return String.Join(" ", (from c in Public_y_bytes
                                          select c.ToString()).ToArray());
             }
             else
             {
-                Public_y_bytes = ((ECPublicKeyParameters)MyKeypair.Public).Q.Y.ToBigInteger().ToByteArray();
+                Public_y_bytes = ((ECPublicKeyParameters)MyKeypair.Public).Q.Y.GetEncoded();
                 return String.Join(" ", (from c in Public_y_bytes
                                          select c.ToString()).ToArray());
 
@@ -170,19 +170,12 @@ namespace IPControlDLL
                 osy_bytes[i] = byte.Parse(osy[i]);
             }
 
-            // pasirenkame kreiva
-            X9ECParameters kreivs = NistNamedCurves.GetByName("P-192");
-            // parametrai
-            ECDomainParameters dmParameterai = new ECDomainParameters(
-                kreivs.Curve,
-                kreivs.G,
-                kreivs.N,
-                kreivs.H,
-                kreivs.GetSeed());
+            // kreive ir parametrai - savo rakto
+            ECDomainParameters dmParameterai = ((ECPublicKeyParameters)MyKeypair.Public).Parameters;
 
             Org.BouncyCastle.Math.EC.FpCurve DDD = (Org.BouncyCastle.Math.EC.FpCurve)dmParameterai.Curve;
-            Org.BouncyCastle.Math.EC.ECFieldElement Px = new Org.BouncyCastle.Math.EC.FpFieldElement(DDD.Q, new BigInteger(osx_bytes));
-            Org.BouncyCastle.Math.EC.ECFieldElement Py = new Org.BouncyCastle.Math.EC.FpFieldElement(DDD.Q, new BigInteger(osy_bytes));
+            Org.BouncyCastle.Math.EC.ECFieldElement Px = new Org.BouncyCastle.Math.EC.FpFieldElement(DDD.Q, new BigInteger(1, osx_bytes));
+            Org.BouncyCastle.Math.EC.ECFieldElement Py = new Org.BouncyCastle.Math.EC.FpFieldElement(DDD.Q, new BigInteger(1, osy_bytes));
 
             // tikriname, ar taskas yra ant kreives: y^2 = x^3 + a*x + b
             Org.BouncyCastle.Math.EC.ECFieldElement rhs = Px.Square().Multiply(Px).Add(DDD.A.Multiply(Px)).Add(DDD.B);
@@ -191,13 +184,13 @@ namespace IPControlDLL
                 throw new ArgumentException("Public point is not on the curve");
             }
 
-            Org.BouncyCastle.Math.EC.ECPoint DD = new Org.BouncyCastle.Math.EC.FpPoint(kreivs.Curve, Px, Py);
+            Org.BouncyCastle.Math.EC.ECPoint DD = new Org.BouncyCastle.Math.EC.FpPoint(dmParameterai.Curve, Px, Py);
             ECPublicKeyParameters DD2 = new ECPublicKeyParameters("ECDH", DD,
-                SecObjectIdentifiers.SecP192r1);
+                dmParameterai);
 
             IBasicAgreement aKeyAgree = AgreementUtilities.GetBasicAgreement("ECDH");
             aKeyAgree.Init(MyKeypair.Private);
-            temp_point = aKeyAgree.CalculateAgreement(DD2).ToByteArray();
+            temp_point = Org.BouncyCastle.Utilities.BigIntegers.AsUnsignedByteArray(aKeyAgree.GetFieldSize(), aKeyAgree.CalculateAgreement(DD2));
 
             if (temp_point.Length % 2 > 0)
             {

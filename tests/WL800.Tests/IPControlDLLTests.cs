@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using IPControlDLL;
+using Org.BouncyCastle.Math;
 using Xunit;
 
 public class IPControlDLLTests
@@ -14,14 +15,32 @@ public class IPControlDLLTests
     public void EcdhGivesBothSidesTheSamePassword()
     {
         IPControlDLLClass a = new IPControlDLLClass(), b = new IPControlDLLClass();
-        // A coordinate below 2^183 comes out one byte short and loses a byte to the odd-length
-        // rule of GetPublicXString/GetPublicYString (see README); such rare keys are drawn again.
-        do a.GenerateKeyPair("P-192", "ECDH"); while (a.GetPublicXBytes().Length != 24 || a.GetPublicYBytes().Length != 24);
-        do b.GenerateKeyPair("P-192", "ECDH"); while (b.GetPublicXBytes().Length != 24 || b.GetPublicYBytes().Length != 24);
+        a.GenerateKeyPair("P-192", "ECDH");
+        b.GenerateKeyPair("P-192", "ECDH");
         a.GenerateSecret("0 " + b.GetPublicXString(), "0 " + b.GetPublicYString());
         b.GenerateSecret("0 " + a.GetPublicXString(), "0 " + a.GetPublicYString());
         Assert.Equal(a.MyPassword, b.MyPassword);
         Assert.NotEqual(new byte[16], a.MyPassword);
+    }
+
+    [Fact]
+    public void EcdhKeepsEveryByteOfShortAndHighValues()
+    {
+        IPControlDLLClass a = new IPControlDLLClass(), b = new IPControlDLLClass();
+        // a coordinate below 2^183 is still exported in 24 bytes
+        do a.GenerateKeyPair("P-192", "ECDH"); while (new BigInteger(1, a.GetPublicXBytes()).BitLength > 183);
+        Assert.Equal(24, a.GetPublicXBytes().Length);
+        // a coordinate with its top bit set, given without a leading "0", is read as positive
+        do b.GenerateKeyPair("P-192", "ECDH"); while (b.GetPublicXBytes()[0] < 0x80);
+        a.GenerateSecret(b.GetPublicXString(), b.GetPublicYString());
+        b.GenerateSecret("0 " + a.GetPublicXString(), "0 " + a.GetPublicYString());
+        Assert.Equal(a.MyPassword, b.MyPassword);
+
+        // a shared secret below 2^183 keeps its 24 bytes, and the password is bytes 2 to 17
+        do { b.GenerateKeyPair("P-192", "ECDH"); a.GenerateSecret("0 " + b.GetPublicXString(), "0 " + b.GetPublicYString()); }
+        while (new BigInteger(1, a.MySecret).BitLength > 183);
+        Assert.Equal(24, a.MySecret.Length);
+        Assert.Equal(a.MySecret.Skip(2).Take(16), a.MyPassword);
     }
 
     [Fact]
