@@ -957,7 +957,7 @@ namespace WL800_Loader
                             string x = "0600 0003 0001 ";
                             // The cast to byte wraps above 25.5 V. Inside the 12.5 to 13.5 V range
                             // required at start, it stays below 0xFF.
-                            x += ((byte)(info_tst_cr2_in_volt * 10.0f)).ToString("X2");
+                            x += ((byte)Math.Round(info_tst_cr2_in_volt * 10.0f)).ToString("X2");
                             SendCmd(new[] { x });
                         }
                         else if (delay > 10)
@@ -993,7 +993,7 @@ namespace WL800_Loader
                             voltlast = info_tst_cr2_in_volt;
 
                             string x = "0600 0003 0002 ";
-                            x += ((byte)(info_tst_cr2_in_volt * 10.0f)).ToString("X2");
+                            x += ((byte)Math.Round(info_tst_cr2_in_volt * 10.0f)).ToString("X2");
                             SendCmd(new[] { x });
                         }
                         else if (delay > 10)
@@ -1305,12 +1305,11 @@ namespace WL800_Loader
 
         private void btn_tst_auto_stop_Click(object sender, EventArgs e)
         {
-            gc_test_mode_step = -1;
-
             if (bw_waitForConnectionToWL800AP.IsBusy) bw_waitForConnectionToWL800AP.CancelAsync();
             c.MyIpIf.Disconnect();
             if (uart.IsOpen) uart.Close();
             TestFailed();
+            gc_test_mode_step = -1;
 
 
         }

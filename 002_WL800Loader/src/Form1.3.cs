@@ -24,7 +24,7 @@ namespace WL800_Loader
         /// <summary>
         /// These are spinner frames for progress text and are cycled in order.
         /// </summary>
-        private string[] prog = { " - -", " - /", " - -", " - \\" };
+        private string[] prog = { " - -", " - /", " - |", " - \\" };
         private string prog_txt = "";
 
         private List<int> retry = new List<int>();

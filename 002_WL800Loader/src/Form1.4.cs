@@ -37,7 +37,7 @@ namespace WL800_Loader
 
         /// <summary>
         /// Sends bytes and arms the answer timeout for `to` milliseconds. If the write throws, the
-        /// port is marked closed and the port list is rebuilt instead of the error being raised.
+        /// port is marked closed, the port list is rebuilt and the error goes to FailedHandler.
         /// </summary>
         private void MyUartSend(byte[] data, int offset, int len, int to)
         {
@@ -48,10 +48,11 @@ namespace WL800_Loader
                 tmr_uart_answ_to.Interval = to;
                 tmr_uart_answ_to.Enabled = true;
             }
-            catch
+            catch (Exception exc)
             {
                 gc_uart_open = false;
                 ScanForSerialPorts();
+                FailedHandler(exc.Message);
             }
         }
 
@@ -207,8 +208,7 @@ namespace WL800_Loader
                                         byte[] data1 = UP.getRqPacket(new List<u_pack>() { new u_pack(12, usep_sett_wr_bytes[0], 0, usep_sett_wr_bytes[0].Length) });
                                         MyUartSend(data1, 0, data1.Length);
                                         // The part is removed only after sending; if the send
-                                        // fails, FailedHandler still runs when the timeout
-                                        // expires.
+                                        // fails, FailedHandler has already run.
                                         usep_sett_wr_bytes.RemoveAt(0);
                                     }
                                     else

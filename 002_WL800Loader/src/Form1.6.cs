@@ -65,6 +65,7 @@ namespace WL800_Loader
                         catch (Exception exc)
                         {
                             Console.WriteLine("Exception caught in template saving: {0}", exc);
+                            System.Windows.Forms.MessageBox.Show("Failed to save template");
                         }
                     }
                 }
@@ -327,6 +328,8 @@ namespace WL800_Loader
             Console.WriteLine("Serial reads: " + string.Join(" ", cnta.Take(cntai)));
         }
 
+        private ToolTip tt_log = new ToolTip();
+
         private void lbx_log_MouseUp(object sender, MouseEventArgs e)
         {
             try
@@ -339,8 +342,7 @@ namespace WL800_Loader
                     s = s + item.ToString() + "\r\n";
                 }
                 Clipboard.SetText(s);
-                ToolTip tt = new ToolTip();
-                tt.Show("Selection copied to clipboard", lbx_log, lbx_log.Size.Width / 2 - 50, lbx_log.Size.Height / 2 - 10, 1500);
+                tt_log.Show("Selection copied to clipboard", lbx_log, lbx_log.Size.Width / 2 - 50, lbx_log.Size.Height / 2 - 10, 1500);
             }
             catch
             {

@@ -636,6 +636,7 @@ namespace WL800_Loader
                 foreach (UserPnl p in TcpUserPanels)
                 {
                     pnl_tcp_serv.Controls.Remove(p);
+                    p.Dispose();
                 }
                 TcpUserPanels.Clear();
                 int max_users = 0;

@@ -203,6 +203,9 @@ namespace WL800_Loader
     // nuraso padaryta darba
     private void Nurasyti()
     {
+      if (chb_test_auto_lokaliai.Checked == true)
+        return;
+
       int x = GetCheckedUzsakymasIdx();
       if (x != -1)
       {

@@ -165,6 +165,7 @@ namespace WL800_Loader
                 }
 
                 IPControl.KRBP p = packet_buffer[0];
+                usep_settings_prts.Clear();
                 sending = true;
                 sqid++;
                 p.UpdateSQID(sqid);
@@ -266,7 +267,6 @@ namespace WL800_Loader
         {
             IPControl.KRBP k = new IPControl.KRBP(usrid, 0, ENC, sqid, 0x11b, data, key);
 
-            usep_settings_prts.Clear();
             if (sock.Connected() == false)
                 return;
 
@@ -277,6 +277,7 @@ namespace WL800_Loader
                 return;
             }
 
+            usep_settings_prts.Clear();
             sending = true;
             PartsReceived = 0;
             Console.WriteLine(DateTime.Now.ToString("HH-mm-ss") + " > Sending packet get ALL settings:\n{0}", k.ToString());

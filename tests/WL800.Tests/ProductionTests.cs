@@ -166,7 +166,8 @@ public class ProductionTests
                 Assert.Equal(Color.Salmon, Ui.Get(() => Ui.F<RichTextBox>(f, "rtb_test_auto").BackColor));
                 Ui.Click(f, "btn_tst_auto_print_err");
                 string label = File.ReadAllText(Directory.GetFiles(Labels, "error_*").Single());
-                Assert.StartsWith("(-1) sn:123456 nepavyko:", label);
+                // the label names the step that was stopped
+                Assert.Matches(@"^\([1-9][0-9]*\) sn:123456 nepavyko:", label);
                 Assert.Empty(JObject.Parse(File.ReadAllText(Gvs))["work"]);
             }
             finally { Ui.Close(f); }
