@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Windows.Forms;
 using WL800_Loader;
 using Xunit;
@@ -110,43 +107,6 @@ public class IpTests
                 Assert.True(Ui.WaitFor(() => Ui.F<TextBox>(f, "tb_as_bi").Text == "1000123456"));
             }
             finally { Ui.Close(f); }
-        }
-    }
-
-    [Fact]
-    public void ARequestWhileSettingsArriveInPartsWaitsForTheirEnd()
-    {
-        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        IPIF ip = Ui.Get(() => new IPIF());
-        List<usep_field> got = null;
-        ip.SettingsReceivedCallback += f => got = f;
-        try
-        {
-            Ui.Do(() => ip.ConnectDirect("127.0.0.1", ((IPEndPoint)l.LocalEndpoint).Port.ToString()));
-            using (TcpClient module = l.AcceptTcpClient())
-            {
-                NetworkStream s = module.GetStream();
-                Assert.True(Ui.WaitFor(() => ip.connected));
-                Ui.Do(() => ip.GetAllSettings());
-                Assert.True(s.Read(new byte[256], 0, 256) > 0);
-                List<byte[]> parts = ModuleSim.Parts.Numbered(new List<usep_field>() { Leaf(584, Encoding.ASCII.GetBytes("rs.example")), Leaf(585, 0x12, 0x27) }, 16);
-                Assert.Equal(2, parts.Count);
-                byte[] w = new IPControl.KRBP(0, 0, 0, 1, 0x11c, parts[0], null).getData();
-                s.Write(w, 0, w.Length);
-                Assert.True(Ui.WaitFor(() => Ui.F<List<byte[]>>(ip, "usep_settings_prts").Count == 1));
-                // the next request, made before the last part, waits for it
-                Ui.Do(() => ip.GetAllSettings());
-                w = new IPControl.KRBP(0, 0, 0, 2, 0x11c, parts[1], null).getData();
-                s.Write(w, 0, w.Length);
-                Assert.True(Ui.WaitFor(() => got != null, 3000));
-                Assert.Equal(new ushort[] { 584, 585 }, got.Select(f => f.type));
-            }
-        }
-        finally
-        {
-            Ui.Do(() => { ip.Disconnect(); Ui.F<System.Windows.Forms.Timer>(ip, "t").Dispose(); });
-            l.Stop();
         }
     }
 }

@@ -130,6 +130,8 @@ public class USEPTests
                 if (i == parts.Count - 1)
                 {
                     Assert.False(done.WaitOne(300));
+                    // a request made before the last part waits for it
+                    Ui.Do(() => ip.GetAllSettings());
                     peer.GetStream().Write(w, 0, 5);
                     Thread.Sleep(100);
                     peer.GetStream().Write(w, 5, w.Length - 5);
