@@ -8,7 +8,7 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 ROOT=$PWD
-BIN=$ROOT/002_WL800Loader/bin/Debug/net48
+BIN=$ROOT/WL800_Loader/bin/Debug/net48
 SIM=$ROOT/stubs/ModuleSim/bin/Debug/net48
 export WL800_WIFI_DIR="${WL800_WIFI_DIR:-/tmp/wl800-wifi}"
 export LD_PRELOAD=$SIM/ptyshim.so MONO_IOMAP=all
