@@ -1189,9 +1189,9 @@ namespace WL800_Loader
             this.gbx_r_ch1.Controls.Add(this.tb_r_ch1_port);
             this.gbx_r_ch1.Controls.Add(this.tb_r_ch1_addr);
             this.gbx_r_ch1.Controls.Add(this.lb_r_ch1_acc_t);
-            this.InitializeComponentPart2();
-            this.InitializeComponentPart3();
-            this.InitializeComponentPart4();
+            this.InitializeSettingsAndTestTabs();
+            this.InitializeTestAndLogTabs();
+            this.InitializeLogTabAndForm();
         }
     }
 }

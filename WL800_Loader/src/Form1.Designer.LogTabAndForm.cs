@@ -4,7 +4,7 @@ namespace WL800_Loader
 {
     partial class Form1
     {
-        private void InitializeComponentPart4()
+        private void InitializeLogTabAndForm()
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Form1));
             this.lb_log_sf_configured_t.Text = "Configured";

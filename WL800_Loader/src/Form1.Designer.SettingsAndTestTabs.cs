@@ -18,7 +18,7 @@ namespace WL800_Loader
         /// Sets layout and event handlers for the settings and test tabs; every control field must
         /// already exist.
         /// </summary>
-        private void InitializeComponentPart2()
+        private void InitializeSettingsAndTestTabs()
         {
             this.gbx_r_ch1.Controls.Add((Control)this.lb_r_ch1_port_t);
             this.gbx_r_ch1.Controls.Add((Control)this.lb_r_ch1_addr_t);

@@ -12,7 +12,7 @@ namespace WL800_Loader {
         /// <summary>
         /// Lays out test and log tab controls; every indicator panel starts WhiteSmoke.
         /// </summary>
-        private void InitializeComponentPart3() {
+        private void InitializeTestAndLogTabs() {
             this.pnl_tst_cr2_off.TabIndex = 51;
             this.pnl_tst_cr2_on.BackColor = System.Drawing.Color.WhiteSmoke;
             this.pnl_tst_cr2_on.Location = new System.Drawing.Point(387, 79);
