@@ -20,8 +20,8 @@ namespace WL800_Loader
         /// </summary>
         private void InitializeSettingsAndTestTabs()
         {
-            this.gbx_r_ch1.Controls.Add((Control)this.lb_r_ch1_port_t);
-            this.gbx_r_ch1.Controls.Add((Control)this.lb_r_ch1_addr_t);
+            this.gbx_r_ch1.Controls.Add(this.lb_r_ch1_port_t);
+            this.gbx_r_ch1.Controls.Add(this.lb_r_ch1_addr_t);
             this.gbx_r_ch1.Enabled = false;
             this.gbx_r_ch1.Location = new Point(16, 30);
             this.gbx_r_ch1.Name = "gbx_r_ch1";
@@ -140,8 +140,8 @@ namespace WL800_Loader
             this.chb_r_ch1_en.Text = "Enable reporting to receiver No.1";
             this.chb_r_ch1_en.UseVisualStyleBackColor = true;
             this.chb_r_ch1_en.CheckedChanged += new EventHandler(this.chb_r_ch1_en_CheckedChanged);
-            this.tp_as.Controls.Add((Control)this.btn_as_register);
-            this.tp_as.Controls.Add((Control)this.gbx_as);
+            this.tp_as.Controls.Add(this.btn_as_register);
+            this.tp_as.Controls.Add(this.gbx_as);
             this.tp_as.Location = new Point(4, 22);
             this.tp_as.Name = "tp_as";
             this.tp_as.Size = new Size(643, 561);
@@ -157,29 +157,29 @@ namespace WL800_Loader
             this.btn_as_register.Text = "Register on server";
             this.btn_as_register.UseVisualStyleBackColor = false;
             this.btn_as_register.Click += new EventHandler(this.btn_as_register_Click);
-            this.gbx_as.Controls.Add((Control)this.pnl_tcp_serv);
-            this.gbx_as.Controls.Add((Control)this.lb_tcp_control_en_t);
-            this.gbx_as.Controls.Add((Control)this.chb_tcp_control_en);
-            this.gbx_as.Controls.Add((Control)this.lb_as_ping_t);
-            this.gbx_as.Controls.Add((Control)this.lb_as_save_sn_t);
-            this.gbx_as.Controls.Add((Control)this.lb_as_save_un_t);
-            this.gbx_as.Controls.Add((Control)this.lb_as_save_log_t);
-            this.gbx_as.Controls.Add((Control)this.lb_as_log_t);
-            this.gbx_as.Controls.Add((Control)this.lb_as_ee_t);
-            this.gbx_as.Controls.Add((Control)this.lb_as_mo_t);
-            this.gbx_as.Controls.Add((Control)this.chb_as_save_sn);
-            this.gbx_as.Controls.Add((Control)this.chb_as_save_un);
-            this.gbx_as.Controls.Add((Control)this.chb_as_save_log);
-            this.gbx_as.Controls.Add((Control)this.cbx_as_log);
-            this.gbx_as.Controls.Add((Control)this.chb_as_ee);
-            this.gbx_as.Controls.Add((Control)this.cbx_as_mo);
-            this.gbx_as.Controls.Add((Control)this.cbx_as_tech);
-            this.gbx_as.Controls.Add((Control)this.cbx_as_ping);
-            this.gbx_as.Controls.Add((Control)this.cbx_as_PT);
-            this.gbx_as.Controls.Add((Control)this.tb_as_bi);
-            this.gbx_as.Controls.Add((Control)this.lb_as_tech_t);
-            this.gbx_as.Controls.Add((Control)this.lb_as_PT);
-            this.gbx_as.Controls.Add((Control)this.lb_as_bi_t);
+            this.gbx_as.Controls.Add(this.pnl_tcp_serv);
+            this.gbx_as.Controls.Add(this.lb_tcp_control_en_t);
+            this.gbx_as.Controls.Add(this.chb_tcp_control_en);
+            this.gbx_as.Controls.Add(this.lb_as_ping_t);
+            this.gbx_as.Controls.Add(this.lb_as_save_sn_t);
+            this.gbx_as.Controls.Add(this.lb_as_save_un_t);
+            this.gbx_as.Controls.Add(this.lb_as_save_log_t);
+            this.gbx_as.Controls.Add(this.lb_as_log_t);
+            this.gbx_as.Controls.Add(this.lb_as_ee_t);
+            this.gbx_as.Controls.Add(this.lb_as_mo_t);
+            this.gbx_as.Controls.Add(this.chb_as_save_sn);
+            this.gbx_as.Controls.Add(this.chb_as_save_un);
+            this.gbx_as.Controls.Add(this.chb_as_save_log);
+            this.gbx_as.Controls.Add(this.cbx_as_log);
+            this.gbx_as.Controls.Add(this.chb_as_ee);
+            this.gbx_as.Controls.Add(this.cbx_as_mo);
+            this.gbx_as.Controls.Add(this.cbx_as_tech);
+            this.gbx_as.Controls.Add(this.cbx_as_ping);
+            this.gbx_as.Controls.Add(this.cbx_as_PT);
+            this.gbx_as.Controls.Add(this.tb_as_bi);
+            this.gbx_as.Controls.Add(this.lb_as_tech_t);
+            this.gbx_as.Controls.Add(this.lb_as_PT);
+            this.gbx_as.Controls.Add(this.lb_as_bi_t);
             this.gbx_as.Location = new Point(16, 16);
             this.gbx_as.Name = "gbx_as";
             this.gbx_as.Size = new Size(618, 512);
@@ -187,8 +187,8 @@ namespace WL800_Loader
             this.gbx_as.TabStop = false;
             this.pnl_tcp_serv.AutoScroll = true;
             this.pnl_tcp_serv.BorderStyle = BorderStyle.FixedSingle;
-            this.pnl_tcp_serv.Controls.Add((Control)this.lb_usr_reg_allowed);
-            this.pnl_tcp_serv.Controls.Add((Control)this.btn_allow_usr_reg);
+            this.pnl_tcp_serv.Controls.Add(this.lb_usr_reg_allowed);
+            this.pnl_tcp_serv.Controls.Add(this.btn_allow_usr_reg);
             this.pnl_tcp_serv.Location = new Point(31, 257);
             this.pnl_tcp_serv.Name = "pnl_tcp_serv";
             this.pnl_tcp_serv.Size = new Size(575, 249);
@@ -289,13 +289,13 @@ namespace WL800_Loader
             this.chb_as_save_log.TabIndex = 18;
             this.chb_as_save_log.UseVisualStyleBackColor = true;
             this.cbx_as_log.FormattingEnabled = true;
-            this.cbx_as_log.Items.AddRange(new object[5]
+            this.cbx_as_log.Items.AddRange(new object[]
             {
-        (object) "OFF",
-        (object) "Every 10min",
-        (object) "Every hour",
-        (object) "Every day",
-        (object) "Every week"
+        "OFF",
+        "Every 10min",
+        "Every hour",
+        "Every day",
+        "Every week"
             });
             this.cbx_as_log.Location = new Point(506, 144);
             this.cbx_as_log.Name = "cbx_as_log";
@@ -310,56 +310,56 @@ namespace WL800_Loader
             this.chb_as_ee.UseVisualStyleBackColor = true;
             this.chb_as_ee.CheckedChanged += new EventHandler(this.chb_as_ee_CheckedChanged);
             this.cbx_as_mo.FormattingEnabled = true;
-            this.cbx_as_mo.Items.AddRange(new object[5]
+            this.cbx_as_mo.Items.AddRange(new object[]
             {
-        (object) "OFF",
-        (object) "Every 10min",
-        (object) "Every hour",
-        (object) "Every day",
-        (object) "Every week"
+        "OFF",
+        "Every 10min",
+        "Every hour",
+        "Every day",
+        "Every week"
             });
             this.cbx_as_mo.Location = new Point(506, 100);
             this.cbx_as_mo.Name = "cbx_as_mo";
             this.cbx_as_mo.Size = new Size(100, 21);
             this.cbx_as_mo.TabIndex = 13;
             this.cbx_as_tech.FormattingEnabled = true;
-            this.cbx_as_tech.Items.AddRange(new object[5]
+            this.cbx_as_tech.Items.AddRange(new object[]
             {
-        (object) "OFF",
-        (object) "Every 10min",
-        (object) "Every hour",
-        (object) "Every day",
-        (object) "Every week"
+        "OFF",
+        "Every 10min",
+        "Every hour",
+        "Every day",
+        "Every week"
             });
             this.cbx_as_tech.Location = new Point(506, 78);
             this.cbx_as_tech.Name = "cbx_as_tech";
             this.cbx_as_tech.Size = new Size(100, 21);
             this.cbx_as_tech.TabIndex = 12;
             this.cbx_as_ping.FormattingEnabled = true;
-            this.cbx_as_ping.Items.AddRange(new object[7]
+            this.cbx_as_ping.Items.AddRange(new object[]
             {
-        (object) "Default",
-        (object) "Every minute",
-        (object) "Every 2 min",
-        (object) "Every 3min",
-        (object) "Every 5min",
-        (object) "Every 10min",
-        (object) "Every 15min"
+        "Default",
+        "Every minute",
+        "Every 2 min",
+        "Every 3min",
+        "Every 5min",
+        "Every 10min",
+        "Every 15min"
             });
             this.cbx_as_ping.Location = new Point(506, 56);
             this.cbx_as_ping.Name = "cbx_as_ping";
             this.cbx_as_ping.Size = new Size(100, 21);
             this.cbx_as_ping.TabIndex = 11;
             this.cbx_as_PT.FormattingEnabled = true;
-            this.cbx_as_PT.Items.AddRange(new object[7]
+            this.cbx_as_PT.Items.AddRange(new object[]
             {
-        (object) "Not used",
-        (object) "Every 10min",
-        (object) "Every 30min",
-        (object) "Every 1h",
-        (object) "Every 6h",
-        (object) "Every 24h",
-        (object) "Every 48h"
+        "Not used",
+        "Every 10min",
+        "Every 30min",
+        "Every 1h",
+        "Every 6h",
+        "Every 24h",
+        "Every 48h"
             });
             this.cbx_as_PT.Location = new Point(506, 34);
             this.cbx_as_PT.Name = "cbx_as_PT";
@@ -388,8 +388,8 @@ namespace WL800_Loader
             this.lb_as_bi_t.Size = new Size(20, 13);
             this.lb_as_bi_t.TabIndex = 1;
             this.lb_as_bi_t.Text = "BI:";
-            this.tp_remote.Controls.Add((Control)this.gb_rs);
-            this.tp_remote.Controls.Add((Control)this.chb_rs_en);
+            this.tp_remote.Controls.Add(this.gb_rs);
+            this.tp_remote.Controls.Add(this.chb_rs_en);
             this.tp_remote.Location = new Point(4, 22);
             this.tp_remote.Name = "tp_remote";
             this.tp_remote.Padding = new Padding(3);
@@ -397,19 +397,19 @@ namespace WL800_Loader
             this.tp_remote.TabIndex = 10;
             this.tp_remote.Text = "Remote server";
             this.tp_remote.UseVisualStyleBackColor = true;
-            this.gb_rs.Controls.Add((Control)this.dt_rs_ping);
-            this.gb_rs.Controls.Add((Control)this.label3);
-            this.gb_rs.Controls.Add((Control)this.tb_rs_port);
-            this.gb_rs.Controls.Add((Control)this.label2);
-            this.gb_rs.Controls.Add((Control)this.chb_rs_stay);
-            this.gb_rs.Controls.Add((Control)this.chb_rs_ev);
-            this.gb_rs.Controls.Add((Control)this.tb_rs_pass);
-            this.gb_rs.Controls.Add((Control)this.chb_rs_enc);
-            this.gb_rs.Controls.Add((Control)this.label1);
-            this.gb_rs.Controls.Add((Control)this.tb_rs_acc);
-            this.gb_rs.Controls.Add((Control)this.tb_rs_addr);
-            this.gb_rs.Controls.Add((Control)this.label5);
-            this.gb_rs.Controls.Add((Control)this.label7);
+            this.gb_rs.Controls.Add(this.dt_rs_ping);
+            this.gb_rs.Controls.Add(this.label3);
+            this.gb_rs.Controls.Add(this.tb_rs_port);
+            this.gb_rs.Controls.Add(this.label2);
+            this.gb_rs.Controls.Add(this.chb_rs_stay);
+            this.gb_rs.Controls.Add(this.chb_rs_ev);
+            this.gb_rs.Controls.Add(this.tb_rs_pass);
+            this.gb_rs.Controls.Add(this.chb_rs_enc);
+            this.gb_rs.Controls.Add(this.label1);
+            this.gb_rs.Controls.Add(this.tb_rs_acc);
+            this.gb_rs.Controls.Add(this.tb_rs_addr);
+            this.gb_rs.Controls.Add(this.label5);
+            this.gb_rs.Controls.Add(this.label7);
             this.gb_rs.Enabled = false;
             this.gb_rs.Location = new Point(16, 30);
             this.gb_rs.Name = "gb_rs";
@@ -505,7 +505,7 @@ namespace WL800_Loader
             this.chb_rs_en.Text = "Enable";
             this.chb_rs_en.UseVisualStyleBackColor = true;
             this.chb_rs_en.CheckedChanged += new EventHandler(this.chb_rs_en_CheckedChanged);
-            this.tp_io.Controls.Add((Control)this.lb_secolink_io);
+            this.tp_io.Controls.Add(this.lb_secolink_io);
             this.tp_io.Location = new Point(4, 22);
             this.tp_io.Name = "tp_io";
             this.tp_io.Padding = new Padding(3);
@@ -520,19 +520,19 @@ namespace WL800_Loader
             this.lb_secolink_io.TabIndex = 21;
             this.lb_secolink_io.Text = "For Secolink security system module inputs and output are used as system zones and PGM";
             this.lb_secolink_io.Visible = false;
-            this.tp_names.Controls.Add((Control)this.btn_dafault_names);
-            this.tp_names.Controls.Add((Control)this.pnl_o_n);
-            this.tp_names.Controls.Add((Control)this.lb_pgms);
-            this.tp_names.Controls.Add((Control)this.lb_users);
-            this.tp_names.Controls.Add((Control)this.pnl_u_n);
-            this.tp_names.Controls.Add((Control)this.lb_timers);
-            this.tp_names.Controls.Add((Control)this.lb_modules);
-            this.tp_names.Controls.Add((Control)this.lb_partitions);
-            this.tp_names.Controls.Add((Control)this.lb_zones);
-            this.tp_names.Controls.Add((Control)this.pnl_t_n);
-            this.tp_names.Controls.Add((Control)this.pnl_m_n);
-            this.tp_names.Controls.Add((Control)this.pnl_p_n);
-            this.tp_names.Controls.Add((Control)this.pnl_z_n);
+            this.tp_names.Controls.Add(this.btn_dafault_names);
+            this.tp_names.Controls.Add(this.pnl_o_n);
+            this.tp_names.Controls.Add(this.lb_pgms);
+            this.tp_names.Controls.Add(this.lb_users);
+            this.tp_names.Controls.Add(this.pnl_u_n);
+            this.tp_names.Controls.Add(this.lb_timers);
+            this.tp_names.Controls.Add(this.lb_modules);
+            this.tp_names.Controls.Add(this.lb_partitions);
+            this.tp_names.Controls.Add(this.lb_zones);
+            this.tp_names.Controls.Add(this.pnl_t_n);
+            this.tp_names.Controls.Add(this.pnl_m_n);
+            this.tp_names.Controls.Add(this.pnl_p_n);
+            this.tp_names.Controls.Add(this.pnl_z_n);
             this.tp_names.Location = new Point(4, 22);
             this.tp_names.Name = "tp_names";
             this.tp_names.Padding = new Padding(3);
@@ -620,25 +620,25 @@ namespace WL800_Loader
             this.pnl_z_n.Name = "pnl_z_n";
             this.pnl_z_n.Size = new Size(200, 245);
             this.pnl_z_n.TabIndex = 10;
-            this.tp_test_auto.Controls.Add((Control)this.gbx_gamyba);
-            this.tp_test_auto.Controls.Add((Control)this.rtb_test_auto);
-            this.tp_test_auto.Controls.Add((Control)this.btn_tst_auto_stop);
-            this.tp_test_auto.Controls.Add((Control)this.btn_tst_auto_start);
+            this.tp_test_auto.Controls.Add(this.gbx_gamyba);
+            this.tp_test_auto.Controls.Add(this.rtb_test_auto);
+            this.tp_test_auto.Controls.Add(this.btn_tst_auto_stop);
+            this.tp_test_auto.Controls.Add(this.btn_tst_auto_start);
             this.tp_test_auto.Location = new Point(4, 22);
             this.tp_test_auto.Name = "tp_test_auto";
             this.tp_test_auto.Size = new Size(643, 561);
             this.tp_test_auto.TabIndex = 7;
             this.tp_test_auto.Text = "Testas";
             this.tp_test_auto.UseVisualStyleBackColor = true;
-            this.gbx_gamyba.Controls.Add((Control)this.btn_tst_auto_print_err);
-            this.gbx_gamyba.Controls.Add((Control)this.rtb_test_auto_db_err);
-            this.gbx_gamyba.Controls.Add((Control)this.chb_test_auto_lokaliai);
-            this.gbx_gamyba.Controls.Add((Control)this.chb_test_auto_all_uzsak);
-            this.gbx_gamyba.Controls.Add((Control)this.chbl_test_auto_uzsakymai);
-            this.gbx_gamyba.Controls.Add((Control)this.lb_test_auto_operator_t);
-            this.gbx_gamyba.Controls.Add((Control)this.cbx_test_auto_operator);
-            this.gbx_gamyba.Controls.Add((Control)this.btn_test_auto_un_select);
-            this.gbx_gamyba.Controls.Add((Control)this.btn_test_auto_print);
+            this.gbx_gamyba.Controls.Add(this.btn_tst_auto_print_err);
+            this.gbx_gamyba.Controls.Add(this.rtb_test_auto_db_err);
+            this.gbx_gamyba.Controls.Add(this.chb_test_auto_lokaliai);
+            this.gbx_gamyba.Controls.Add(this.chb_test_auto_all_uzsak);
+            this.gbx_gamyba.Controls.Add(this.chbl_test_auto_uzsakymai);
+            this.gbx_gamyba.Controls.Add(this.lb_test_auto_operator_t);
+            this.gbx_gamyba.Controls.Add(this.cbx_test_auto_operator);
+            this.gbx_gamyba.Controls.Add(this.btn_test_auto_un_select);
+            this.gbx_gamyba.Controls.Add(this.btn_test_auto_print);
             this.gbx_gamyba.Location = new Point(347, 16);
             this.gbx_gamyba.Name = "gbx_gamyba";
             this.gbx_gamyba.Size = new Size(293, 530);
@@ -736,72 +736,72 @@ namespace WL800_Loader
             this.btn_tst_auto_start.Text = "Pradėti";
             this.btn_tst_auto_start.UseVisualStyleBackColor = true;
             this.btn_tst_auto_start.Click += new EventHandler(this.btn_tst_auto_start_Click);
-            this.tp_test.Controls.Add((Control)this.lb_info_rx_cnt);
-            this.tp_test.Controls.Add((Control)this.lb_info_rq_cnt);
-            this.tp_test.Controls.Add((Control)this.pnl_tst_info_received);
-            this.tp_test.Controls.Add((Control)this.tb_console_tst);
-            this.tp_test.Controls.Add((Control)this.btn_test_auto_devinfo);
-            this.tp_test.Controls.Add((Control)this.rtb_test_auto_devinfo);
-            this.tp_test.Controls.Add((Control)this.btn_tst_com_close);
-            this.tp_test.Controls.Add((Control)this.lb_tst_t_com);
-            this.tp_test.Controls.Add((Control)this.btn_tst_com_open);
-            this.tp_test.Controls.Add((Control)this.btn_tst_cr2_out_deg_off);
-            this.tp_test.Controls.Add((Control)this.btn_tst_cr2_out_bag_off);
-            this.tp_test.Controls.Add((Control)this.btn_tst_cr2_out_komf_off);
-            this.tp_test.Controls.Add((Control)this.button4);
-            this.tp_test.Controls.Add((Control)this.btn_tst_cr2_out_gam_off);
-            this.tp_test.Controls.Add((Control)this.btn_tst_cr2_out_dur_off);
-            this.tp_test.Controls.Add((Control)this.btn_tst_cr2_out_deg);
-            this.tp_test.Controls.Add((Control)this.btn_tst_cr2_out_bag);
-            this.tp_test.Controls.Add((Control)this.btn_tst_cr2_out_komf);
-            this.tp_test.Controls.Add((Control)this.button5);
-            this.tp_test.Controls.Add((Control)this.btn_tst_cr2_out_gam);
-            this.tp_test.Controls.Add((Control)this.btn_tst_cr2_out_dur);
-            this.tp_test.Controls.Add((Control)this.lb_tst_cr2_volt);
-            this.tp_test.Controls.Add((Control)this.label4);
-            this.tp_test.Controls.Add((Control)this.lb_tst_cr2_in_lock);
-            this.tp_test.Controls.Add((Control)this.lb_tst_cr2_in_unl);
-            this.tp_test.Controls.Add((Control)this.lb_tst_cr2_name);
-            this.tp_test.Controls.Add((Control)this.pnl_tst_cr2_off);
-            this.tp_test.Controls.Add((Control)this.pnl_tst_cr2_on);
-            this.tp_test.Controls.Add((Control)this.btn_tst_cr2_stop);
-            this.tp_test.Controls.Add((Control)this.btn_tst_cr2_start);
-            this.tp_test.Controls.Add((Control)this.btn_tst_ap_off);
-            this.tp_test.Controls.Add((Control)this.lb_tst_t_ap);
-            this.tp_test.Controls.Add((Control)this.btn_tst_ap_on);
-            this.tp_test.Controls.Add((Control)this.pnl_tst_off);
-            this.tp_test.Controls.Add((Control)this.pnl_tst_on_manual);
-            this.tp_test.Controls.Add((Control)this.pnl_tst_on_auto);
-            this.tp_test.Controls.Add((Control)this.btn_tst_vltcal2);
-            this.tp_test.Controls.Add((Control)this.btn_tst_vltcal1);
-            this.tp_test.Controls.Add((Control)this.btn_tst_vltcal);
-            this.tp_test.Controls.Add((Control)this.tb_tst_vltcal2);
-            this.tp_test.Controls.Add((Control)this.tb_tst_vltcal1);
-            this.tp_test.Controls.Add((Control)this.tb_tst_vltcal);
-            this.tp_test.Controls.Add((Control)this.lb_tst_voltage);
-            this.tp_test.Controls.Add((Control)this.btn_tst_led);
-            this.tp_test.Controls.Add((Control)this.btn_tst_dato);
-            this.tp_test.Controls.Add((Control)this.btn_tst_out1);
-            this.tp_test.Controls.Add((Control)this.pnl_tst_i_clk);
-            this.tp_test.Controls.Add((Control)this.pnl_tst_i_dati);
-            this.tp_test.Controls.Add((Control)this.pnl_tst_i_mygt);
-            this.tp_test.Controls.Add((Control)this.pnl_tst_i_in2);
-            this.tp_test.Controls.Add((Control)this.pnl_tst_i_in1);
-            this.tp_test.Controls.Add((Control)this.pnl_tst_o_led);
-            this.tp_test.Controls.Add((Control)this.pnl_tst_o_dat);
-            this.tp_test.Controls.Add((Control)this.pnl_tst_o_out1);
-            this.tp_test.Controls.Add((Control)this.lb_tst_t_volt);
-            this.tp_test.Controls.Add((Control)this.lb_tst_t_clk);
-            this.tp_test.Controls.Add((Control)this.lb_tst_t_dati);
-            this.tp_test.Controls.Add((Control)this.lb_tst_t_mygt);
-            this.tp_test.Controls.Add((Control)this.lb_tst_t_in2);
-            this.tp_test.Controls.Add((Control)this.lb_tst_t_in1);
-            this.tp_test.Controls.Add((Control)this.lb_tst_t_led);
-            this.tp_test.Controls.Add((Control)this.lb_tst_t_dato);
-            this.tp_test.Controls.Add((Control)this.lb_tst_t_out1);
-            this.tp_test.Controls.Add((Control)this.btn_tst_stop);
-            this.tp_test.Controls.Add((Control)this.btn_tst_start_manual);
-            this.tp_test.Controls.Add((Control)this.btn_tst_start_auto);
+            this.tp_test.Controls.Add(this.lb_info_rx_cnt);
+            this.tp_test.Controls.Add(this.lb_info_rq_cnt);
+            this.tp_test.Controls.Add(this.pnl_tst_info_received);
+            this.tp_test.Controls.Add(this.tb_console_tst);
+            this.tp_test.Controls.Add(this.btn_test_auto_devinfo);
+            this.tp_test.Controls.Add(this.rtb_test_auto_devinfo);
+            this.tp_test.Controls.Add(this.btn_tst_com_close);
+            this.tp_test.Controls.Add(this.lb_tst_t_com);
+            this.tp_test.Controls.Add(this.btn_tst_com_open);
+            this.tp_test.Controls.Add(this.btn_tst_cr2_out_deg_off);
+            this.tp_test.Controls.Add(this.btn_tst_cr2_out_bag_off);
+            this.tp_test.Controls.Add(this.btn_tst_cr2_out_komf_off);
+            this.tp_test.Controls.Add(this.button4);
+            this.tp_test.Controls.Add(this.btn_tst_cr2_out_gam_off);
+            this.tp_test.Controls.Add(this.btn_tst_cr2_out_dur_off);
+            this.tp_test.Controls.Add(this.btn_tst_cr2_out_deg);
+            this.tp_test.Controls.Add(this.btn_tst_cr2_out_bag);
+            this.tp_test.Controls.Add(this.btn_tst_cr2_out_komf);
+            this.tp_test.Controls.Add(this.button5);
+            this.tp_test.Controls.Add(this.btn_tst_cr2_out_gam);
+            this.tp_test.Controls.Add(this.btn_tst_cr2_out_dur);
+            this.tp_test.Controls.Add(this.lb_tst_cr2_volt);
+            this.tp_test.Controls.Add(this.label4);
+            this.tp_test.Controls.Add(this.lb_tst_cr2_in_lock);
+            this.tp_test.Controls.Add(this.lb_tst_cr2_in_unl);
+            this.tp_test.Controls.Add(this.lb_tst_cr2_name);
+            this.tp_test.Controls.Add(this.pnl_tst_cr2_off);
+            this.tp_test.Controls.Add(this.pnl_tst_cr2_on);
+            this.tp_test.Controls.Add(this.btn_tst_cr2_stop);
+            this.tp_test.Controls.Add(this.btn_tst_cr2_start);
+            this.tp_test.Controls.Add(this.btn_tst_ap_off);
+            this.tp_test.Controls.Add(this.lb_tst_t_ap);
+            this.tp_test.Controls.Add(this.btn_tst_ap_on);
+            this.tp_test.Controls.Add(this.pnl_tst_off);
+            this.tp_test.Controls.Add(this.pnl_tst_on_manual);
+            this.tp_test.Controls.Add(this.pnl_tst_on_auto);
+            this.tp_test.Controls.Add(this.btn_tst_vltcal2);
+            this.tp_test.Controls.Add(this.btn_tst_vltcal1);
+            this.tp_test.Controls.Add(this.btn_tst_vltcal);
+            this.tp_test.Controls.Add(this.tb_tst_vltcal2);
+            this.tp_test.Controls.Add(this.tb_tst_vltcal1);
+            this.tp_test.Controls.Add(this.tb_tst_vltcal);
+            this.tp_test.Controls.Add(this.lb_tst_voltage);
+            this.tp_test.Controls.Add(this.btn_tst_led);
+            this.tp_test.Controls.Add(this.btn_tst_dato);
+            this.tp_test.Controls.Add(this.btn_tst_out1);
+            this.tp_test.Controls.Add(this.pnl_tst_i_clk);
+            this.tp_test.Controls.Add(this.pnl_tst_i_dati);
+            this.tp_test.Controls.Add(this.pnl_tst_i_mygt);
+            this.tp_test.Controls.Add(this.pnl_tst_i_in2);
+            this.tp_test.Controls.Add(this.pnl_tst_i_in1);
+            this.tp_test.Controls.Add(this.pnl_tst_o_led);
+            this.tp_test.Controls.Add(this.pnl_tst_o_dat);
+            this.tp_test.Controls.Add(this.pnl_tst_o_out1);
+            this.tp_test.Controls.Add(this.lb_tst_t_volt);
+            this.tp_test.Controls.Add(this.lb_tst_t_clk);
+            this.tp_test.Controls.Add(this.lb_tst_t_dati);
+            this.tp_test.Controls.Add(this.lb_tst_t_mygt);
+            this.tp_test.Controls.Add(this.lb_tst_t_in2);
+            this.tp_test.Controls.Add(this.lb_tst_t_in1);
+            this.tp_test.Controls.Add(this.lb_tst_t_led);
+            this.tp_test.Controls.Add(this.lb_tst_t_dato);
+            this.tp_test.Controls.Add(this.lb_tst_t_out1);
+            this.tp_test.Controls.Add(this.btn_tst_stop);
+            this.tp_test.Controls.Add(this.btn_tst_start_manual);
+            this.tp_test.Controls.Add(this.btn_tst_start_auto);
             this.tp_test.Location = new Point(4, 22);
             this.tp_test.Name = "tp_test";
             this.tp_test.Padding = new Padding(3);
