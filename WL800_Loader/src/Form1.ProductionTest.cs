@@ -101,7 +101,7 @@ namespace WL800_Loader
 
                             break;
 
-                        case (byte)0x12:
+                        case 0x12:
 
                             if (d[3] == 'd')
                             {
@@ -121,7 +121,7 @@ namespace WL800_Loader
                                     // so the 3.3 V reference is used. If adc[3] is zero, the float
                                     // division yields infinity and the decimal cast throws. The
                                     // catch then keeps the 3.0 default.
-                                    if ((float)Math.Round((decimal)(4915.2f / (float)adc[3]), 2, MidpointRounding.AwayFromZero) > 3.14) vFactor = 3.3f;
+                                    if ((float)Math.Round((decimal)(4915.2f / adc[3]), 2, MidpointRounding.AwayFromZero) > 3.14) vFactor = 3.3f;
                                     else vFactor = 3.0f;
                                 }
                                 catch { }

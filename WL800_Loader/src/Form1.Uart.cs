@@ -204,7 +204,7 @@ namespace WL800_Loader
                                     {
                                         // Progress is the share of parts already sent, e.g. 10
                                         // parts with 4 left gives 60.
-                                        pb_rw.Value =(int) ((float)(gc_writing_prts - usep_sett_wr_bytes.Count) / (float)gc_writing_prts * 100.0f);
+                                        pb_rw.Value =(int) ((float)(gc_writing_prts - usep_sett_wr_bytes.Count) / gc_writing_prts * 100.0f);
                                         byte[] data1 = UP.getRqPacket(new List<u_pack>() { new u_pack(12, usep_sett_wr_bytes[0], 0, usep_sett_wr_bytes[0].Length) });
                                         MyUartSend(data1, 0, data1.Length);
                                         // The part is removed only after sending; if the send
@@ -275,7 +275,7 @@ namespace WL800_Loader
 
                                 // The minor version is shown with two digits, e.g. bytes 1 and 5
                                 // give "v1.05".
-                                lb_d_dev.Text = info_name + " v" + ((byte)info_v[0]).ToString() + "." + ((byte)info_v[1]).ToString("D2") +
+                                lb_d_dev.Text = info_name + " v" + info_v[0].ToString() + "." + info_v[1].ToString("D2") +
                                             " (" + info_prod_date[0].ToString() + "." + info_prod_date[1].ToString() + "." + info_prod_date[2].ToString() + ")";
 
                                 lb_d_sn.Text = "SN: " + info_sn.ToString();
@@ -467,7 +467,7 @@ namespace WL800_Loader
                                         // The voltage comes in tenths of a volt, e.g. 123 gives
                                         // "12,3V" and 12.3f. Missing data gives 0.
                                         info_tst_voltage = (b1 / 10).ToString() + "," + (b1 % 10).ToString() + "V";
-                                        info_tst_voltage_f = (float)b1 / 10.0f;
+                                        info_tst_voltage_f = b1 / 10.0f;
                                     }
                                 }
                             }
@@ -504,7 +504,7 @@ namespace WL800_Loader
             // block fails after setting the flags.
             try
             {
-                string name_v_date = info_name + " v" + ((byte)info_v[0]).ToString() + "." + ((byte)info_v[1]).ToString("D2") +
+                string name_v_date = info_name + " v" + info_v[0].ToString() + "." + info_v[1].ToString("D2") +
                     " (" + info_prod_date[0].ToString() + "." + info_prod_date[1].ToString() + "." + info_prod_date[2].ToString() + ")";
                 string sn_text = "SN: " + info_sn.ToString();
 

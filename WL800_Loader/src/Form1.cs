@@ -656,8 +656,7 @@ namespace WL800_Loader
 
                 // This is the name kept for the fixture. For example, product "X" with serial "1"
                 // gives "X  SN:1", with two spaces before SN.
-                string tmp = usb.Product_String + "  SN:" + usb.SerialNumber_String;
-                this.info_tst_cr2_name = tmp;
+                this.info_tst_cr2_name = usb.Product_String + "  SN:" + usb.SerialNumber_String;
 
                 // The scan timer is enabled here only after a device with a product string has
                 // arrived.

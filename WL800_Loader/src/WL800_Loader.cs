@@ -344,7 +344,7 @@ namespace WL800_Loader
                     {
                         uint err = 0;
                         if (k.data.Length >= 6)
-                            err = (uint)((uint)k.data[3] << 16 | (uint)k.data[4] << 8 | (uint)k.data[5]);
+                            err = (uint)k.data[3] << 16 | (uint)k.data[4] << 8 | (uint)k.data[5];
                         Console.WriteLine(DateTime.Now.ToString("HH-mm-ss") + " > ERROR: " + err.ToString("X6"));
                         string str;
                         switch (err)
@@ -401,12 +401,12 @@ namespace WL800_Loader
 
                     switch (k.CMD)
                     {
-                        case (ushort)0x0100:
+                        case 0x0100:
                             ready_received = true;
                             Console.WriteLine(DateTime.Now.ToString("HH-mm-ss") + " > ---\nPacket READY received\n");
                             sending = false;
                             continue;
-                        case (ushort)0x106:
+                        case 0x106:
                             Console.WriteLine(DateTime.Now.ToString("HH-mm-ss") + " > Packet REGISTER received\n");
                             if (k.data != null && k.data.Length >= 6 && k.data[0] == (byte)'E')
                                 tt += "ERROR: " + k.data[3].ToString("X2") + k.data[4].ToString("X2") + k.data[5].ToString("X2") + "\n";
@@ -487,7 +487,7 @@ namespace WL800_Loader
                             }
                             sending = false;
                             continue;
-                        case (ushort)0x011b:
+                        case 0x011b:
                             Console.WriteLine(DateTime.Now.ToString("HH-mm-ss") + " > Packet GET SETTINGS received\n");
                             List<usep_field> data2 = USEP.GetFieldsFromData(new List<byte[]>() { k.data });
                             if (data2 != null && data2.Count != 0)
@@ -500,7 +500,7 @@ namespace WL800_Loader
                             sending = false;
                             continue;
 
-                        case (ushort)0x011c:
+                        case 0x011c:
                             {
                                 byte[] is_last = data_field.Extract(k.data, 1);
                                 byte[] part_no = data_field.Extract(k.data, 2);
@@ -552,7 +552,7 @@ namespace WL800_Loader
                                 }
                             }
                             continue;
-                        case (ushort)0x011d:
+                        case 0x011d:
                             sending = false;
                             SettingsSaved?.Invoke();
                             continue;
