@@ -37,10 +37,7 @@ namespace IPControlDLL
             IAsymmetricCipherKeyPairGenerator kpg = GeneratorUtilities.GetKeyPairGenerator(CryptoName);
 
             kpg.Init(new ECKeyGenerationParameters(dmParameterai, new SecureRandom()));
-            {
-                MyKeypair = kpg.GenerateKeyPair();
-                return;
-            }
+            MyKeypair = kpg.GenerateKeyPair();
         }
 
         public string GetMySecret()
@@ -173,24 +170,24 @@ namespace IPControlDLL
             // kreive ir parametrai - savo rakto
             ECDomainParameters dmParameterai = ((ECPublicKeyParameters)MyKeypair.Public).Parameters;
 
-            Org.BouncyCastle.Math.EC.FpCurve DDD = (Org.BouncyCastle.Math.EC.FpCurve)dmParameterai.Curve;
-            Org.BouncyCastle.Math.EC.ECFieldElement Px = new Org.BouncyCastle.Math.EC.FpFieldElement(DDD.Q, new BigInteger(1, osx_bytes));
-            Org.BouncyCastle.Math.EC.ECFieldElement Py = new Org.BouncyCastle.Math.EC.FpFieldElement(DDD.Q, new BigInteger(1, osy_bytes));
+            Org.BouncyCastle.Math.EC.FpCurve curve = (Org.BouncyCastle.Math.EC.FpCurve)dmParameterai.Curve;
+            Org.BouncyCastle.Math.EC.ECFieldElement Px = new Org.BouncyCastle.Math.EC.FpFieldElement(curve.Q, new BigInteger(1, osx_bytes));
+            Org.BouncyCastle.Math.EC.ECFieldElement Py = new Org.BouncyCastle.Math.EC.FpFieldElement(curve.Q, new BigInteger(1, osy_bytes));
 
             // tikriname, ar taskas yra ant kreives: y^2 = x^3 + a*x + b
-            Org.BouncyCastle.Math.EC.ECFieldElement rhs = Px.Square().Multiply(Px).Add(DDD.A.Multiply(Px)).Add(DDD.B);
+            Org.BouncyCastle.Math.EC.ECFieldElement rhs = Px.Square().Multiply(Px).Add(curve.A.Multiply(Px)).Add(curve.B);
             if (!Py.Square().Equals(rhs))
             {
                 throw new ArgumentException("Public point is not on the curve");
             }
 
-            Org.BouncyCastle.Math.EC.ECPoint DD = new Org.BouncyCastle.Math.EC.FpPoint(dmParameterai.Curve, Px, Py);
-            ECPublicKeyParameters DD2 = new ECPublicKeyParameters("ECDH", DD,
+            Org.BouncyCastle.Math.EC.ECPoint peerPoint = new Org.BouncyCastle.Math.EC.FpPoint(dmParameterai.Curve, Px, Py);
+            ECPublicKeyParameters peerKey = new ECPublicKeyParameters("ECDH", peerPoint,
                 dmParameterai);
 
             IBasicAgreement aKeyAgree = AgreementUtilities.GetBasicAgreement("ECDH");
             aKeyAgree.Init(MyKeypair.Private);
-            temp_point = Org.BouncyCastle.Utilities.BigIntegers.AsUnsignedByteArray(aKeyAgree.GetFieldSize(), aKeyAgree.CalculateAgreement(DD2));
+            temp_point = Org.BouncyCastle.Utilities.BigIntegers.AsUnsignedByteArray(aKeyAgree.GetFieldSize(), aKeyAgree.CalculateAgreement(peerKey));
 
             if (temp_point.Length % 2 > 0)
             {
@@ -230,28 +227,20 @@ namespace IPControlDLL
             byte[] Public2_x_bytes = ((ECPublicKeyParameters)keyPair2.Public).Q.X.ToBigInteger().ToByteArray();
             byte[] Public2_y_bytes = ((ECPublicKeyParameters)keyPair2.Public).Q.Y.ToBigInteger().ToByteArray();
 
-            Org.BouncyCastle.Math.EC.FpCurve DDD = (Org.BouncyCastle.Math.EC.FpCurve)dmParameterai.Curve;
-            Org.BouncyCastle.Math.EC.ECFieldElement Px = new Org.BouncyCastle.Math.EC.FpFieldElement(DDD.Q, new BigInteger(Public2_x_bytes));
-            Org.BouncyCastle.Math.EC.ECFieldElement Py = new Org.BouncyCastle.Math.EC.FpFieldElement(DDD.Q, new BigInteger(Public2_y_bytes));
-            Org.BouncyCastle.Math.EC.ECPoint DD = new Org.BouncyCastle.Math.EC.FpPoint(kreivs.Curve, Px, Py);
-            ECPublicKeyParameters DD2 = new ECPublicKeyParameters("ECDH", DD,
+            Org.BouncyCastle.Math.EC.FpCurve curve = (Org.BouncyCastle.Math.EC.FpCurve)dmParameterai.Curve;
+            Org.BouncyCastle.Math.EC.ECFieldElement Px = new Org.BouncyCastle.Math.EC.FpFieldElement(curve.Q, new BigInteger(Public2_x_bytes));
+            Org.BouncyCastle.Math.EC.ECFieldElement Py = new Org.BouncyCastle.Math.EC.FpFieldElement(curve.Q, new BigInteger(Public2_y_bytes));
+            Org.BouncyCastle.Math.EC.ECPoint peerPoint = new Org.BouncyCastle.Math.EC.FpPoint(kreivs.Curve, Px, Py);
+            ECPublicKeyParameters peerKey = new ECPublicKeyParameters("ECDH", peerPoint,
                 SecObjectIdentifiers.SecP192r1);
 
             IBasicAgreement aKeyAgree1 = AgreementUtilities.GetBasicAgreement("ECDH");
             aKeyAgree1.Init(keyPair1.Private);
-            byte[] temp_result1 = aKeyAgree1.CalculateAgreement(DD2).ToByteArray();
-            {
-
-                Test1 = temp_result1;
-            }
+            Test1 = aKeyAgree1.CalculateAgreement(peerKey).ToByteArray();
 
             IBasicAgreement aKeyAgree2 = AgreementUtilities.GetBasicAgreement("ECDH");
             aKeyAgree2.Init(keyPair2.Private);
-            byte[] temp_result2 = aKeyAgree2.CalculateAgreement(keyPair1.Public).ToByteArray();
-            {
-
-                Test2 = temp_result2;
-            }
+            Test2 = aKeyAgree2.CalculateAgreement(keyPair1.Public).ToByteArray();
         }
 
         public void Koduoti(ref byte[] Data, byte[] Raktas)
@@ -302,7 +291,7 @@ namespace IPControlDLL
 
             pin_bytes = BitConverter.GetBytes(pin32);
             Array.Reverse(pin_bytes);
-            enc_pin_bytes = (pin_bytes);
+            enc_pin_bytes = pin_bytes;
             Koduoti(ref enc_pin_bytes, password);
             Array.Reverse(enc_pin_bytes);
             return BitConverter.ToUInt32(enc_pin_bytes, 0);
@@ -311,15 +300,14 @@ namespace IPControlDLL
         public string EncryptedPIN(string pin, string bi)
         {
             uint coded_pin = EncryptedPIN_UINT32(pin, bi);
-            return (coded_pin).ToString("X8");
+            return coded_pin.ToString("X8");
         }
 
         //   PIN encryption
         public byte[] EncryptedPINbytes(string pin, string bi)
         {
             uint coded_pin = EncryptedPIN_UINT32(pin, bi);
-            byte[] epb = new byte[4] { (byte)(coded_pin >> 24), (byte)(coded_pin >> 16), (byte)(coded_pin >> 8), (byte)(coded_pin) };
-            return epb;
+            return new byte[4] { (byte)(coded_pin >> 24), (byte)(coded_pin >> 16), (byte)(coded_pin >> 8), (byte)coded_pin };
         }
 
         public byte[] EncryptBytesWithKeyBytes(byte[] state, byte[] key)
