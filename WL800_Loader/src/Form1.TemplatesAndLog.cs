@@ -132,7 +132,7 @@ namespace WL800_Loader
             lb_cid_f.Text = "Not in use";
             List<object> fentries = new List<object>();
             // The name field holds a single space, so export writes "Filter: ".
-            usep_sett_fil.Add(new usep_field(0x403, false, false, false, new List<object>() { Encoding.BigEndianUnicode.GetBytes(" ") }));
+            usep_sett_fil.Add(new usep_field((ushort)UsepTypes.TCID, false, false, false, new List<object>() { Encoding.BigEndianUnicode.GetBytes(" ") }));
             // Every slot is reset to FFFFFFFF00000000, which export treats as unused.
             for (ushort i = 0; i < info_fil_cnt_max; i++)
             {
@@ -142,7 +142,7 @@ namespace WL800_Loader
                     new usep_field(0, false, false, false, new List<object>() { cid })
                 }));
             }
-            usep_sett_fil.Add(new usep_field(0x402, false, true, false, fentries));
+            usep_sett_fil.Add(new usep_field((ushort)UsepTypes.SCTS, false, true, false, fentries));
         }
 
         private void btn_cid_f_exp_Click(object sender, EventArgs e)
@@ -160,11 +160,11 @@ namespace WL800_Loader
                     string data = "";
                     foreach (usep_field uf in usep_sett_fil)
                     {
-                        if (uf.type == 0x403) //filter name
+                        if (uf.type == (ushort)UsepTypes.TCID) //filter name
                         {
                             f_name = "Filter:" + Encoding.BigEndianUnicode.GetString(uf.data[0] as byte[]);
                         }
-                        if (uf.type == 0x402) //filter
+                        if (uf.type == (ushort)UsepTypes.SCTS) //filter
                         {
                             foreach (usep_field f in uf.data)
                             {
@@ -228,7 +228,7 @@ namespace WL800_Loader
                     using (StreamReader sr = new StreamReader(ofd.OpenFile()))
                     {
                         // The current filter is dropped before reading. A file with no "Filter:"
-                        // line leaves no 0x403 name field.
+                        // line leaves no TCID name field.
                         usep_sett_fil.Clear();
                         while ((st = sr.ReadLine()) != null)
                         {
@@ -244,7 +244,7 @@ namespace WL800_Loader
                                     string[] temp = st.Split(':');
                                     // temp[1] is the text between the first and second colon.
                                     f_name = temp[1];
-                                    usep_sett_fil.Add(new usep_field(0x403, false, false, false, new List<object>()
+                                    usep_sett_fil.Add(new usep_field((ushort)UsepTypes.TCID, false, false, false, new List<object>()
                                 {
                                     Encoding.BigEndianUnicode.GetBytes(f_name)
                                 }));
@@ -263,8 +263,7 @@ namespace WL800_Loader
                                     // kept. Lines past info_fil_cnt_max are ignored.
                                     if (st.Length == 16 && temp_fentries.Count < info_fil_cnt_max)
                                     {
-                                        byte[] tmp = USEP.StringToByteArray(st);
-                                        temp_fentries.Add(tmp);
+                                        temp_fentries.Add(USEP.StringToByteArray(st));
                                     }
                                 }
                             }
@@ -283,7 +282,7 @@ namespace WL800_Loader
                             new usep_field(0, false, false, false, new List<object>() { cid })
                         }));
                         }
-                        usep_sett_fil.Add(new usep_field(0x402, false, true, false, fentries));
+                        usep_sett_fil.Add(new usep_field((ushort)UsepTypes.SCTS, false, true, false, fentries));
                     }
                     if (temp_fentries.Count == 0)
                     {
