@@ -108,7 +108,7 @@ namespace WL800_Loader
 
         private List<CID_Entry> CIDS = new List<CID_Entry>();
 
-        int[] cnta = new int[100];
+        int[] uart_read_sizes = new int[100];
 
         /// <summary>
         /// These are the info types requested from the module. The constructor may remove 0x601

@@ -191,9 +191,9 @@ namespace WL800_Loader
         private void btn_rd_Click(object sender, EventArgs e)
         {
             usep_types_prt.Clear();
-            cntai = 0;
-            for (int i = 0; i < cnta.Length; i++)
-                cnta[i] = 0;
+            uart_read_sizes_idx = 0;
+            for (int i = 0; i < uart_read_sizes.Length; i++)
+                uart_read_sizes[i] = 0;
 
             // Sets gc_reading and disables the buttons only when the transport is ready. If it is
             // not ready the click does nothing and no read state is left set.

@@ -324,7 +324,7 @@ namespace WL800_Loader
         private void btn_dbg_Click(object sender, EventArgs e)
         {
             // Prints the sizes of the last serial reads, which the receive path keeps for debugging.
-            Console.WriteLine("Serial reads: " + string.Join(" ", cnta.Take(cntai)));
+            Console.WriteLine("Serial reads: " + string.Join(" ", uart_read_sizes.Take(uart_read_sizes_idx)));
         }
 
         private ToolTip tt_log = new ToolTip();

@@ -141,9 +141,9 @@ namespace WL800_Loader
                 len = uart.BytesToRead;
 
                 // Ring of recent buffer sizes, wrapping to slot 0 when full.
-                if (cntai >= cnta.Length) cntai = 0;
-                cnta[cntai] = len;
-                cntai++;
+                if (uart_read_sizes_idx >= uart_read_sizes.Length) uart_read_sizes_idx = 0;
+                uart_read_sizes[uart_read_sizes_idx] = len;
+                uart_read_sizes_idx++;
 
                 // Over 16 KiB the input buffer is discarded, so the following Read gets fewer
                 // bytes than len. Data still holds only what it could store.

@@ -78,7 +78,7 @@ namespace WL800_Loader
 
         private List<Panel> sys_names_panels = new List<Panel>();
         private List<Label> sys_names_labels = new List<Label>();
-        private int cntai = 0;
+        private int uart_read_sizes_idx = 0;
         private int com_open_tries = 0;
         private int scantickcounter = 0;
 
