@@ -83,12 +83,12 @@ namespace WL800_Loader
     /// </summary>
     private string GetOperatorName()
     {
-      string o_nr = "-";
+      string o_name = "-";
       if (cbx_test_auto_operator.SelectedIndex != -1 && KR_operatoriai != null && cbx_test_auto_operator.SelectedIndex < KR_operatoriai.DarbList.Count)
       {
-        o_nr = "\"" + BeKabuciu(KR_operatoriai.DarbList[cbx_test_auto_operator.SelectedIndex].darb) + "\"";
+        o_name = "\"" + BeKabuciu(KR_operatoriai.DarbList[cbx_test_auto_operator.SelectedIndex].darb) + "\"";
       }
-      return o_nr;
+      return o_name;
     }
 
     // suranda pažymėtą lydraštį
