@@ -113,7 +113,7 @@ namespace WL800_Loader
                             // each info type in Getinfotypes.
                             foreach (UInt16 i in Getinfotypes)
                             {
-                                req = data_field.Apend(req, (UInt16)i, null);
+                                req = data_field.Apend(req, i, null);
                             }
                             byte[] data = UP.getRqPacket(new List<u_pack>() { new u_pack(10, req, 0, req.Length) });
                             MyUartSend(data, 0, data.Length);

@@ -22,7 +22,7 @@ namespace WL800_Loader
         private void btn_tpl_save_Click(object sender, EventArgs e)
         {
             List<usep_field> all_tpl_fields = new List<usep_field>();
-            List<byte[]> tlp_data = new List<byte[]>();
+            List<byte[]> tpl_parts = new List<byte[]>();
             // Nothing is saved unless the current settings pass validate().
             if (validate())
             {
@@ -34,10 +34,10 @@ namespace WL800_Loader
                 }
                 foreach (usep_field uf in sett_for_tpl)
                     all_tpl_fields.Add(uf);
-                tlp_data = USEP.GetDataFromFields(all_tpl_fields, 0x100000);
+                tpl_parts = USEP.GetDataFromFields(all_tpl_fields, 0x100000);
                 // The settings must come out as exactly one data block; any other count is
                 // reported as failure.
-                if (tlp_data.Count == 1)
+                if (tpl_parts.Count == 1)
                 {
                     SaveFileDialog saveFileDialog1 = new SaveFileDialog();
                     saveFileDialog1.Title = "Save template";
@@ -53,12 +53,12 @@ namespace WL800_Loader
                                 // The file layout is a 4-byte length (2 + payload), then a 2-byte
                                 // type 0, then the payload, both numbers in machine byte order. A
                                 // 100-byte payload gives length 102 and a 106-byte file.
-                                byte[] tpl_data = new byte[tlp_data[0].Length + 6];
-                                uint data_length = (uint)(2 + tlp_data[0].Length);
+                                byte[] tpl_data = new byte[tpl_parts[0].Length + 6];
+                                uint data_length = (uint)(2 + tpl_parts[0].Length);
                                 ushort tpl_type = 0;
                                 Array.Copy(BitConverter.GetBytes(data_length), 0, tpl_data, 0, 4);
                                 Array.Copy(BitConverter.GetBytes(tpl_type), 0, tpl_data, 4, 2);
-                                Array.Copy(tlp_data[0], 0, tpl_data, 6, tlp_data[0].Length);
+                                Array.Copy(tpl_parts[0], 0, tpl_data, 6, tpl_parts[0].Length);
                                 sf.Write(tpl_data, 0, tpl_data.Length);
                             }
                         }
@@ -78,7 +78,6 @@ namespace WL800_Loader
 
         private List<usep_field> GetUsepFieldsFromTpl(byte[] file)
         {
-            List<usep_field> tpl_fields = new List<usep_field>();
             // Fewer than 6 bytes cannot hold the length and type header.
             if (file.Length < 6)
                 return null;
@@ -108,9 +107,7 @@ namespace WL800_Loader
             {
                 string fileName = openFileDialog1.FileName;
                 //open tpl file and get data. Do setting fields exist in the file?
-                byte[] file = System.IO.File.ReadAllBytes(fileName);
-                List<usep_field> tpl = new List<usep_field>();
-                tpl = GetUsepFieldsFromTpl(System.IO.File.ReadAllBytes(fileName));
+                List<usep_field> tpl = GetUsepFieldsFromTpl(System.IO.File.ReadAllBytes(fileName));
                 if (tpl == null)
                 {
                     System.Windows.Forms.MessageBox.Show("Template file corrupted!");
